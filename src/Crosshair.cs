@@ -4,7 +4,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using GameLib;
 using GameLib.Scene;
-using GameLib.Input;
 using GameLib.Animation;
 
 namespace Tangram
@@ -69,9 +68,9 @@ namespace Tangram
         {
             Phase phase = mMyGame.Phase;
 
-            // Relies on the enum order placing CROSSHAIR_INTRO through CROSSHAIR_MOVE in one
+            // Relies on the enum order placing CROSSHAIR_INTRO through CROSSHAIR_OUTRO in one
             // range.
-            if (phase >= Phase.CROSSHAIR_INTRO && phase <= Phase.CROSSHAIR_MOVE)
+            if (phase >= Phase.CROSSHAIR_INTRO && phase <= Phase.CROSSHAIR_OUTRO)
             {
                 mRotateAnimation.update(elapsedSeconds);
 

@@ -121,7 +121,7 @@ namespace Tangram {
         /// <summary>
         /// The flip button.
         /// </summary>
-        private GameLib.GamePad.ButtonControl mFlipButton = GameLib.GamePad.ButtonControl.getControl(GameLib.GamePad.ButtonControl.Bt.RIGHT_SHOULDER);
+        private GameLib.GamePad.ButtonControl mFlipButton = GameLib.GamePad.ButtonControl.getControl(GameLib.GamePad.ButtonControl.Bt.RightShoulder);
 
         /// <summary>
         /// The start button.
@@ -172,9 +172,9 @@ namespace Tangram {
         public override void Draw(GameTime gameTime) {
             Phase phase = mMyGame.Phase;
 
-            // The phase order matters: every phase from FACE_TO_FACE on draws the desk, and the
-            // crosshair shows only from CROSSHAIR_WAIT_FOR_SELECTION through SHUFFLE.
-            if (phase >= Phase.FACE_TO_FACE) {
+            // The phase order matters: every phase from SHUFFLE on draws the desk, and the
+            // crosshair shows only from CROSSHAIR_INTRO through CROSSHAIR_OUTRO.
+            if (phase >= Phase.SHUFFLE) {
 
                 Matrix view = mMyGame.View;
                 BoundingFrustum boundingFrustum = mMyGame.BoundingFrustum;
@@ -188,12 +188,12 @@ namespace Tangram {
                 }
                 mBloomEffect.apply(mMyGame.SpriteBatch);
 
-                if (phase >= Phase.CROSSHAIR_WAIT_FOR_SELECTION && phase <= Phase.SHUFFLE) {
+                if (phase >= Phase.CROSSHAIR_INTRO && phase <= Phase.CROSSHAIR_OUTRO) {
                     mCrosshair.draw(graphicsDevice, view, boundingFrustum);
                 }
 
                 SpriteBatch spriteBatch = mMyGame.SpriteBatch;
-                spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Immediate, SaveStateMode.SaveState);
+                spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.NonPremultiplied);
 
                 if (mPattern != null) {
                     mPattern.drawShapes(spriteBatch, true);
@@ -271,7 +271,7 @@ namespace Tangram {
                     if (mStartButton.isTriggered(pad, elapsedSeconds)) {
                         mMyGame.pauseGame();
                         if (mTutorial == null) {
-                            if (mMyGame.GameType == GameType.SINGLE) {
+                            if (mMyGame.GameType == GameType.STANDARD) {
                                 mMyGame.Dialogs.showDialog(new PauseDialog(false, false, mCurrentPatternSolved, mMyGame));
                             } else {
                             // In free-build mode the pause dialog offers saving only while the
@@ -364,7 +364,7 @@ namespace Tangram {
             TanShape[] shapes;
             float margin = 64f;
 
-            if (mMyGame.GameType == GameType.SINGLE) {
+            if (mMyGame.GameType == GameType.STANDARD) {
                 shapes = mMyGame.PuzzleType.getTanShapes(Vector2.Zero, null);
                 mPattern = mMyGame.Patterns[mMyGame.PuzzleType][mMyGame.PuzzleType.CurrentPattern];
                 // The pattern sprites are placed at an offset of their size plus a 64 px margin.

@@ -97,7 +97,7 @@ namespace Tangram
         /// </summary>
         public string getStoragePath(int index)
         {
-            return Path.Combine(StorageContainer.TitleLocation, "Content\\Patterns\\" + mName + "\\" + mPatternName + index + ".dat");
+            return Path.Combine(StorageContainer.TitleLocation, "Content", "Patterns", mName, mPatternName + index + ".dat");
         }
 
         /// <summary>

@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using GameLib;
 using GameLib.IO;
-using Tangram.Tutorial;
 using Microsoft.Xna.Framework.GamerServices;
 
 namespace Tangram

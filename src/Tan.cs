@@ -91,7 +91,7 @@ namespace Tangram
             setPreferPerPixelLighting(true);
             Color = mStandardColor;
             setPos(x, y, 0f);
-            setRotation(RotateAnimation3D.Axis.Z_AXIS, rotation);
+            setRotation(RotateAnimation3D.Axis.Z, rotation);
 		}
         
   		public override void draw(GraphicsDevice graphics, Matrix view, BoundingFrustum boundingFrustum)
@@ -166,11 +166,11 @@ namespace Tangram
             // matches what the collision shape tests.
             float rasterRoatation = (float)System.Math.Round(mRealRotation / ROTATION_RASTER) * ROTATION_RASTER;
             
-            base.setRotation(RotateAnimation3D.Axis.Z_AXIS, rasterRoatation); // update model rotation
+            base.setRotation(RotateAnimation3D.Axis.Z, rasterRoatation); // update model rotation
             mShape.Rotation = rasterRoatation; // update shape rotation
 
-            mSelectedImage.setRotation(RotateAnimation3D.Axis.Z_AXIS, rasterRoatation);
-            mNoDropImage.setRotation(RotateAnimation3D.Axis.Z_AXIS, rasterRoatation);
+            mSelectedImage.setRotation(RotateAnimation3D.Axis.Z, rasterRoatation);
+            mNoDropImage.setRotation(RotateAnimation3D.Axis.Z, rasterRoatation);
         }
 
 		public override void setPos(float x, float y, float z)
@@ -193,8 +193,8 @@ namespace Tangram
             // calls start from this angle.
             mRealRotation = rotation;
             mShape.Rotation = rotation;
-            mSelectedImage.setRotation(RotateAnimation3D.Axis.Z_AXIS, rotation);
-            mNoDropImage.setRotation(RotateAnimation3D.Axis.Z_AXIS, rotation);
+            mSelectedImage.setRotation(RotateAnimation3D.Axis.Z, rotation);
+            mNoDropImage.setRotation(RotateAnimation3D.Axis.Z, rotation);
         }
 
     	/// <summary>

@@ -165,7 +165,7 @@ namespace Tangram
 			mFinishMessage = new FinishMessage(this);
 
 			mPatternToDeleteDisplay = new Frame(this, mFrames);
-			mPatternToDeleteDisplay.Anchor = Anchor.bottomright;
+			mPatternToDeleteDisplay.Anchor = Anchor.BOTTOM_RIGHT;
 
 			mCameraPos = new Vector3(0f, 0f, 110.0f);
 			mLookAt = Vector3.Zero;

@@ -50,7 +50,7 @@ namespace Tangram
         private UniformScaleLoop mPulse;
         private GenericAnimation mGamerPictureFade;
         private Rectangle mGamerPictureDestRect;
-        private Color mGamerPictureColor = Color.TransparentWhite;
+        private Color mGamerPictureColor = new Color(255, 255, 255, 0);
 
         private List<PatternInfo> mPatterns;
         private GameTimer mPatternTimer;
@@ -85,7 +85,7 @@ namespace Tangram
             mMessage = new TextElem(Properties.Resources.gameInit_msg_loadingGameData, mMyGame.StandardFont, TangramGame.TEXT_COLOR);
             // The x value reuses PATTERN_MOVE_DISTANCE (640). The y value centres the text
             // vertically around 360.
-            mMessage.setPosInfo(new Vector2(PATTERN_MOVE_DISTANCE, 360.0f - mMessage.Bounds.Y / 2.0f), 0, Align.Center);
+            mMessage.setPosInfo(new Vector2(PATTERN_MOVE_DISTANCE, 360.0f - mMessage.Bounds.Y / 2.0f), 0, Align.CENTER);
             mMessage.Alpha = 0.0f;
             mTextFadeIn = new AlphaFadeIn(mMessage, 0.5f);
             mAnimations.add(mTextFadeIn);
@@ -111,7 +111,7 @@ namespace Tangram
             mAnimations.add(mPulse);
 
             mDefineZoomMessage = new Frame(mMyGame);
-            mDefineZoomMessage.Anchor = Anchor.Center;
+            mDefineZoomMessage.Anchor = Anchor.CENTER;
             mDefineZoomMessage.Padding = 250.0f;
         }
 
@@ -198,7 +198,7 @@ namespace Tangram
         {
             // Immediate sort mode draws in call order, so patterns end up behind the message and
             // the gamer picture.
-            mSpriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Immediate, SaveStateMode.SaveState);
+            mSpriteBatch.Begin(SpriteSortMode.Immediate, BlendState.NonPremultiplied);
             if (mShowDefineZoomMessage)
             {
                 mDefineZoomMessage.draw();
@@ -222,13 +222,13 @@ namespace Tangram
         }
 
         /// <summary>
-        /// Players at START get the first-visit question. Those part-way through are asked whether
-        /// to continue from their saved phase. Only COMPLETE skips straight to game selection.
+        /// Players at FIRST_VISIT get the first-visit question. Those part-way through are asked
+        /// whether to continue from their saved phase. Only COMPLETE skips straight to game selection.
         /// </summary>
         protected override void initComplete()
         {
             SaveGame saveGame = ((TangramGame)mMyGame).SaveGame;
-            if (saveGame.TutorialPhase == Tutorial.Phase.START)
+            if (saveGame.TutorialPhase == Tutorial.Phase.FIRST_VISIT)
             {
                 showTutorialQuestion(
                     Properties.Resources.firstVisitToGameDialog_title,
@@ -244,7 +244,7 @@ namespace Tangram
             }
             else
             {
-                ((TangramGame)mMyGame).switchPhase(TangramGame.Phase.SELECT_GAME);
+                ((TangramGame)mMyGame).switchPhase(Phase.SELECT_GAME);
             }
         }
 
@@ -265,7 +265,7 @@ namespace Tangram
                     else
                     {
                         ((TangramGame)mMyGame).SaveGame.TutorialPhase = Tutorial.Phase.COMPLETE;
-                        ((TangramGame)mMyGame).switchPhase(TangramGame.Phase.SELECT_GAME);
+                        ((TangramGame)mMyGame).switchPhase(Phase.SELECT_GAME);
                     }
                 });
             d.Background = ((TangramGame)mMyGame).createUIBackground();
@@ -294,7 +294,7 @@ namespace Tangram
         override protected int showPressStartToBeginMessage(bool afterSignout)
         {
             // Hides the gamer picture at once by zeroing alpha, whichever branch follows.
-            mGamerPictureColor = Color.TransparentWhite;
+            mGamerPictureColor = new Color(255, 255, 255, 0);
             mShowDefineZoomMessage = false;
             if (afterSignout)
             {
@@ -316,7 +316,7 @@ namespace Tangram
             // The frame is rebuilt on every call, so the lines are cleared first to avoid
             // appending to the previous content.
             mDefineZoomMessage.Lines.clearLines();
-            mDefineZoomMessage.Lines.setTextAttributes(mMyGame.StandardFont, TangramGame.TEXT_COLOR, Align.Left);
+            mDefineZoomMessage.Lines.setTextAttributes(mMyGame.StandardFont, TangramGame.TEXT_COLOR, Align.LEFT);
             if (firstGameStart)
             {
                 mDefineZoomMessage.Lines.addText(Properties.Resources.gameInit_msg_defineZoomAtFirstStart);
@@ -326,16 +326,16 @@ namespace Tangram
                 mDefineZoomMessage.Lines.addText(Properties.Resources.gameInit_msg_defineZoom);
             }
             mDefineZoomMessage.Lines.addVertPadding(30.0f);
-            mDefineZoomMessage.Lines.setTextAttributes(mMyGame.XBoxButtonsFont, Color.White, Align.Center);
+            mDefineZoomMessage.Lines.setTextAttributes(mMyGame.XBoxButtonsFont, Color.White, Align.CENTER);
             mDefineZoomMessage.Lines.addText("b");
-            mDefineZoomMessage.Lines.setTextAttributes(mMyGame.StandardFont, TangramGame.TEXT_COLOR, Align.Left);
+            mDefineZoomMessage.Lines.setTextAttributes(mMyGame.StandardFont, TangramGame.TEXT_COLOR, Align.LEFT);
             // On first start the prompt reads as continue and adds a smaller hint line. Otherwise
             // it reads as OK.
             if (firstGameStart)
             {
                 mDefineZoomMessage.Lines.addText(" " + Properties.Resources.msg_continue);
                 mDefineZoomMessage.Lines.addVertPadding(30.0f);
-                mDefineZoomMessage.Lines.setTextAttributes(mMyGame.StandardFont, 0.75f, TangramGame.TEXT_COLOR, Align.Center);
+                mDefineZoomMessage.Lines.setTextAttributes(mMyGame.StandardFont, 0.75f, TangramGame.TEXT_COLOR, Align.CENTER);
                 mDefineZoomMessage.Lines.addText(Properties.Resources.gameInit_msg_defineZoomInOptionsMenu);
             }
             else

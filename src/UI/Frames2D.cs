@@ -30,13 +30,13 @@ namespace Tangram.UI
         {
             mMyGame = myGame;
             mClosedDelegate = closedDelegate;
-            mLines.setTextAttributes(myGame.StandardFont, TangramGame.DIALOG_TITLE_COLOR, Align.Center);
+            mLines.setTextAttributes(myGame.StandardFont, TangramGame.DIALOG_TITLE_COLOR, Align.CENTER);
             mLines.addText(Properties.Resources.fullVersionTeaserDialog_title);
             mLines.addVertPadding(20.0f);
             mLines.setTextAttributes(myGame.StandardFont, 0.75f, TangramGame.TEXT_COLOR);
             mLines.addText(intro);
             mLines.addVertPadding(20.0f);
-            mLines.setTextAttributes(myGame.StandardFont, 0.75f, TangramGame.TEXT_COLOR, Align.Left);
+            mLines.setTextAttributes(myGame.StandardFont, 0.75f, TangramGame.TEXT_COLOR, Align.LEFT);
             mLines.addText(Properties.Resources.fullVersionTeaserDialog_msg_teaser);
             mLines.addVertPadding(30.0f);
             // When purchasing is possible, mXButton is set, which enables choice 0 in update.
@@ -44,7 +44,7 @@ namespace Tangram.UI
             if (Util.canPurchaseOnlineContent(mMyGame.GameInitComponent.Player))
             {
                 mXButton = ButtonControl.getControl(ButtonControl.Bt.X);
-                mLines.setTextAttributes(myGame.XBoxButtonsFont, 0.75f, Color.White, Align.Center);
+                mLines.setTextAttributes(myGame.XBoxButtonsFont, 0.75f, Color.White, Align.CENTER);
                 mLines.addText("a");
                 mLines.setTextAttributes(myGame.StandardFont, 0.75f, TangramGame.TEXT_COLOR);
                 mLines.addText(" " + Properties.Resources.fullVersionTeaserDialog_msg_unlockFullGame);
@@ -55,7 +55,7 @@ namespace Tangram.UI
                 mLines.addParagraph(900.0f, Properties.Resources.fullVersionTeaserDialog_msg_notPrivileged);
                 mLines.addVertPadding(30.0f);
             }
-            mLines.setTextAttributes(myGame.XBoxButtonsFont, 0.75f, Color.White, Align.Center);
+            mLines.setTextAttributes(myGame.XBoxButtonsFont, 0.75f, Color.White, Align.CENTER);
             mLines.addText("d");
             mLines.setTextAttributes(myGame.StandardFont, 0.75f, TangramGame.TEXT_COLOR);
             mLines.addText(" " + bButtonChoice);
@@ -110,7 +110,7 @@ namespace Tangram.UI
         public CreditsDialog(TangramGame myGame)
             : base(ButtonControl.Bt.B, ButtonControl.Bt.Back, "menuSelect", myGame, null)
         {
-            mLines.setTextAttributes(myGame.StandardFont, TangramGame.DIALOG_TITLE_COLOR, Align.Center);
+            mLines.setTextAttributes(myGame.StandardFont, TangramGame.DIALOG_TITLE_COLOR, Align.CENTER);
             mLines.addText(Properties.Resources.creditsDialog_title);
             mLines.addVertPadding(20.0f);
             mLines.setTextAttributes(myGame.StandardFont, 0.75f, TangramGame.TEXT_COLOR);

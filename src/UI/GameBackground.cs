@@ -5,9 +5,7 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Audio;
 using GameLib;
-using GameLib.Network;
 using GameLib.Scene;
-using GameLib.Util;
 using GameLib.Animation;
 using GameLib.Animation.Predef;
 

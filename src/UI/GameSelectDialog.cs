@@ -63,12 +63,12 @@ namespace Tangram.UI
 		public override void showDialog()
 		{
 			base.showDialog();
-			mMyGame.GameInitComponent.showPlayerDisplay(Anchor.bottomcenter,
+			mMyGame.GameInitComponent.showPlayerDisplay(Anchor.BOTTOM_CENTER,
 														mMyGame.StandardFont,
 														0.5f,
 														TangramGame.TEXT_COLOR,
 														TangramGame.DIALOG_TITLE_COLOR,
-														Align.center,
+														Align.CENTER,
 														1f);
 		}
 
@@ -116,7 +116,7 @@ namespace Tangram.UI
 						}
 						else
 						{
-							mMyGame.Dialogs.showDialog(new FullVersionTeaserDialog(Resources.fullVersionTeaserDialog_msg_introTrialGameOnly, Resources.msg_back, mMyGame));
+							mMyGame.Dialogs.showDialog(new FullVersionTeaserDialog(Resources.fullVersionTeaserDialog_msg_introTrialGameOnly, Resources.msg_back, mMyGame, null));
 						}
 					}
 					else

@@ -30,7 +30,7 @@ namespace Tangram.UI {
         /// </summary>
         private static UsageMessage sUsageMessage;
         protected TangramGame mMyGame;
-        private StickControl mLeftstick = StickControl.getControl(StickControl.St.Left);
+        private StickControl mLeftstick = StickControl.getControl(StickControl.St.LEFT);
         private ButtonControl mAButton = ButtonControl.getControl(ButtonControl.Bt.A);
         private ButtonControl mBButton = ButtonControl.getControl(ButtonControl.Bt.B);
         private ButtonControl mBackButton = ButtonControl.getControl(ButtonControl.Bt.Back);
@@ -400,10 +400,10 @@ namespace Tangram.UI {
         /// </summary>
         private class UsageMessage : Frame {
             public UsageMessage(TangramGame myGame) : base(myGame, myGame.Frames) {
-                Anchor = Anchor.Bottom | Anchor.Center;
+                Anchor = Anchor.BOTTOM | Anchor.CENTER;
                 mPadding = 20f;
 
-                mLines.setTextAttributes(myGame.StandardFont, 0.75f, TangramGame.TEXT_COLOR, Align.Center);
+                mLines.setTextAttributes(myGame.StandardFont, 0.75f, TangramGame.TEXT_COLOR, Align.CENTER);
                 mLines.addText(Properties.Resources.patternSelectDialog_msg_changeSelection + " ");
                 mLines.setTextAttributes(myGame.XBoxStickArrowsLeftRightFont, 0.75f, Color.White);
                 mLines.addText("a");

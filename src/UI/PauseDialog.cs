@@ -132,7 +132,9 @@ namespace Tangram.UI {
 							// Saving runs on its own thread pinned to hardware thread 4 so the
 							// frame loop keeps running. The confirm dialog is hidden before the
 							// thread starts.
+#if XBOX
 							System.Threading.Thread.CurrentThread.SetProcessorAffinity(new int[] { 4 });
+#endif
 							mMyGame.Desk.savePattern();
 						}).Start();
 					}

@@ -28,7 +28,7 @@ namespace Tangram.UI {
             // 0.
             myGame.Frames.showFrame(this);
 
-            Anchor = Anchor.Bottom | Anchor.Right;
+            Anchor = Anchor.BOTTOM | Anchor.RIGHT;
 
             mLines.setTextAttributes(myGame.StandardFont, 0.75f, TangramGame.TEXT_COLOR);
             mText = mLines.addText(Properties.Resources.desk_msg_approachingSolution);

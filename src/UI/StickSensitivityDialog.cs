@@ -3,10 +3,8 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using GameLib;
-using GameLib.Input;
 using GameLib.GamePad;
 using GameLib.UI;
-using GameLib.Util;
 
 namespace Tangram.UI
 {
