@@ -377,12 +377,12 @@ namespace Tangram
 
 
         /// <summary>
-        /// Acts only while waiting in START. This moves to INTRO1 so the intro dialog shows during
-        /// the shuffle.
+        /// Acts while waiting in START, or in INTRO1 when resuming. This shows the intro dialog
+        /// during the shuffle.
         /// </summary>
         public void setShuffleDelayTimerExpired()
         {
-            if (mPhase == Phase.START)
+            if (mPhase == Phase.START || mPhase == Phase.INTRO1)
             {
                 switchPhase(Phase.INTRO1);
                 mMustDisplayNextDialog = true;

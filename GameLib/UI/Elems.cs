@@ -272,13 +272,14 @@ namespace GameLib.UI
         }
 
         /// <summary>
-        /// Adds a label whose anchor point (e.g. its top-right corner) is at offsetInImage.
+        /// Adds a label on the anchor's side of offsetInImage (TOP_RIGHT: above it and to its
+        /// right), so labels grow away from the point they name.
         /// </summary>
         public void addText(string text, Vector2 offsetInImage, SpriteFont font, float scale, Color color, Anchor anchor)
         {
             TextElem label = new TextElem(text, font, scale, color);
             mLabels.Add(label);
-            mLabelOffsets.Add(offsetInImage - Placement.anchorPoint(anchor, label.Bounds));
+            mLabelOffsets.Add(offsetInImage - label.Bounds + Placement.anchorPoint(anchor, label.Bounds));
         }
 
         protected override void calculatePos()

@@ -94,6 +94,7 @@ namespace Tangram.UI
         // starts the Tutorial
         public static void startTutorial(Tutorial.Phase phase, TangramGame myGame)
         {
+            myGame.GameType = GameType.STANDARD;
             myGame.PuzzleType = PuzzleType.TANGRAM;
             myGame.PuzzleType.CurrentPattern = 0;
             myGame.Desk.setTutorial(phase);
