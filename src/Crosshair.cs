@@ -130,8 +130,9 @@ namespace Tangram
 
         /// <summary>
         /// Shrinks the cursor from the max scale to 1 while fading it in. If an outro is running,
-        /// it starts from the outro's current scale and alpha and shortens the duration to match.
-        /// Example: outro progress 0.5 gives scale 13, alpha 0.5 and duration 0.15 s.
+        /// it starts from the cursor's current scale and alpha and shortens the duration to match.
+        /// Example: an outro from scale 1 at progress 0.5 gives scale 13, alpha 0.5 and duration
+        /// 0.15 s.
         /// </summary>
         private void startIntro()
         {
@@ -140,14 +141,13 @@ namespace Tangram
             float targetAlpha = 0f;
             if (mMyGame.Phase == Phase.CROSSHAIR_OUTRO)
             {
-                float relProgress = mIntroOutroAnimation.getTotalProgress(0);
-                targetScale = 1f + (INTRO_OUTRO_MAX_SCALE - 1f) * relProgress;
-                targetAlpha = 1 - relProgress;
+                targetScale = Scale;
+                targetAlpha = Alpha;
 
                 duration *= (targetScale - 1f) / (INTRO_OUTRO_MAX_SCALE - 1f);
             }
 
-            // Clearing after reading the progress matters; reading it afterwards would lose the
+            // Clearing after reading the scale and alpha matters; clearing first would lose the
             // interrupted animation's state.
             mIntroOutroAnimation.clear();
 
@@ -166,8 +166,8 @@ namespace Tangram
 
         /// <summary>
         /// Mirror of startIntro: grows the cursor to the max scale while fading it out.
-        /// Interrupting an intro at progress 0.25 gives start scale 19, alpha 0.25 and duration
-        /// 0.075 s.
+        /// Interrupting an intro from the max scale at progress 0.25 gives start scale 19, alpha
+        /// 0.25 and duration 0.075 s.
         /// </summary>
         private void startOutro()
         {
@@ -176,9 +176,8 @@ namespace Tangram
             float targetAlpha = 1f;
             if (mMyGame.Phase == Phase.CROSSHAIR_INTRO)
             {
-                float relProgress = mIntroOutroAnimation.getTotalProgress(0);
-                startScale = INTRO_OUTRO_MAX_SCALE - (INTRO_OUTRO_MAX_SCALE - 1f) * relProgress;
-                targetAlpha = relProgress;
+                startScale = Scale;
+                targetAlpha = Alpha;
 
                 duration *= (INTRO_OUTRO_MAX_SCALE - startScale) / (INTRO_OUTRO_MAX_SCALE - 1f);
             }

@@ -117,9 +117,9 @@ namespace Tangram.Tests
                 List<LineContainer> pages = f<List<LineContainer>>(s.TopDialog, "mPages");
                 Assert.Equal(2, pages.Count);
                 List<TextElem> labels = null;
-                for (int i = 0; i < pages[0].Count; i++)
+                for (int i = 0; i < pages[1].Count; i++)
                 {
-                    foreach (AtomicElem elem in f<List<AtomicElem>>(pages[0].getLine(i), "mElems"))
+                    foreach (AtomicElem elem in f<List<AtomicElem>>(pages[1].getLine(i), "mElems"))
                     {
                         labels = elem is ImageElem ? f<List<TextElem>>(elem, "mLabels") : labels;
                     }

@@ -211,6 +211,16 @@ namespace Tangram.Tests
                 s.hold(Buttons.Y, stick(-1, -1), O, 150);
                 Assert.All(tans(s), t => Assert.True(inside(t)));
                 Assert.True((positions(s)[0] - before[0] - (sel(s).Pos - before[5])).Length() < 0.001f);
+
+                // a large triangle moved onto a small one turned alike holds it whole (an overlap); moved
+                // away from it, it holds nothing
+                Tan large = tans(s)[0], small = tans(s)[3];
+                large.setRotation(RotateAnimation3D.Axis.Z, 0f);
+                small.setRotation(RotateAnimation3D.Axis.Z, 0f);
+                large.setPos(0f, 0f, 0f);
+                small.setPos(30f, 0f, 0f);
+                Assert.True(large.Shape.intersectsShapeIfMovedToPos(small.Shape, 30f, 0f));
+                Assert.False(large.Shape.intersectsShapeIfMovedToPos(small.Shape, -30f, 0f));
             });
         }
 

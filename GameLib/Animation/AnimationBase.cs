@@ -18,14 +18,6 @@ namespace GameLib.Animation
         public abstract void update(float elapsedSeconds);
 
         public abstract bool isRunning();
-
-        /// <summary>
-        /// Progress over the whole animation, from 0 to 1 (1 once done).
-        /// </summary>
-        public virtual float getTotalProgress()
-        {
-            return isRunning() ? 0f : 1f;
-        }
     }
 
     /// <summary>

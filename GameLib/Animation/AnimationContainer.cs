@@ -29,14 +29,6 @@ namespace GameLib.Animation
         }
 
         /// <summary>
-        /// Progress (0..1) of the animation at index over its whole duration.
-        /// </summary>
-        public float getTotalProgress(int index)
-        {
-            return mAnimations[index].getTotalProgress();
-        }
-
-        /// <summary>
         /// Starts every animation of the container.
         /// </summary>
         public override void start()

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Microsoft.Xna.Framework;
 
 namespace GameLib.Animation
 {
@@ -14,7 +13,6 @@ namespace GameLib.Animation
         private readonly List<float> mFactors = new List<float>();
         private int mIndex;
         private float mTime;
-        private float mDone;
         private float mTotal;
         private bool mRunning;
 
@@ -48,7 +46,6 @@ namespace GameLib.Animation
         {
             mIndex = 0;
             mTime = 0f;
-            mDone = 0f;
             mRunning = mDurations.Count > 0;
             if (mRunning)
             {
@@ -67,13 +64,6 @@ namespace GameLib.Animation
             return mRunning;
         }
 
-        public override float getTotalProgress()
-        {
-            if (mTotal <= 0f)
-                return mRunning ? 0f : 1f;
-            return MathHelper.Clamp((mDone + mTime) / mTotal, 0f, 1f);
-        }
-
         public override void update(float elapsedSeconds)
         {
             if (!mRunning)
@@ -83,7 +73,6 @@ namespace GameLib.Animation
             {
                 apply(mIndex, 1f);
                 mTime -= mDurations[mIndex];
-                mDone += mDurations[mIndex];
                 if (++mIndex == mDurations.Count)
                 {
                     if (!Loop || mTotal <= 0f)
@@ -93,7 +82,6 @@ namespace GameLib.Animation
                         return;
                     }
                     mIndex = 0;
-                    mDone = 0f;
                 }
                 beginSegment(mIndex);
             }

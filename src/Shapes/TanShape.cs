@@ -166,7 +166,7 @@ namespace Tangram.Shapes {
 				for (i = 0; i < other.mRotatedCorners.Length; ++i) {
 					// Moves the other shape's corners into the frame this shape would have after
 					// moving to (x, y), because isPointInside uses the current mPos.
-					if (!isPointInside(other.mRotatedCorners[i].X+other.mPos.X+(x-mPos.X), other.mRotatedCorners[i].Y+other.mPos.Y+(y-mPos.Y))) {
+					if (!isPointInside(other.mRotatedCorners[i].X+other.mPos.X+(mPos.X-x), other.mRotatedCorners[i].Y+other.mPos.Y+(mPos.Y-y))) {
 						inside = false;
 						break;
 					}

@@ -38,31 +38,6 @@ namespace Tangram.UI
             quitCtrl.addElems(myGame.XBoxButtonsFont, 0.75f, Color.White, new string[] { "d" });
             quitCtrl.addElems(myGame.StandardFont, 0.75f, TangramGame.TEXT_COLOR, new string[] { " " + Properties.Resources.msg_close });
 
-            // page 2: controls diagram
-            mLastPage.setTextAttributes(myGame.StandardFont, TangramGame.DIALOG_TITLE_COLOR, Align.CENTER);
-            mLastPage.addText(Properties.Resources.controlsDialogPage2_title);
-            mLastPage.addVertPadding(10f);
-
-            mLastPage.setTextAttributes(myGame.StandardFont, 0.75f, TangramGame.TEXT_COLOR);
-            ImageElem imgElem = new ImageElem("Images/controller", Color.White, myGame.Content);
-
-            // Label positions are pixel offsets into the controller image, so they must move
-            // together with any change to that picture.
-            imgElem.addText(Properties.Resources.controlsDialogPage2_msg_moveOrSelect, new Vector2(255, 47), myGame.StandardFont, 0.75f, TangramGame.TEXT_COLOR, Anchor.TOP_LEFT);
-            imgElem.addText(Properties.Resources.controlsDialogPage2_msg_flip, new Vector2(430, 47), myGame.StandardFont, 0.7f, TangramGame.TEXT_COLOR, Anchor.TOP_LEFT);
-            // The anchors differ per label so that each text grows away from the part of the
-            // controller it points at.
-            imgElem.addText(Properties.Resources.controlsDialogPage2_msg_moveAll, new Vector2(585, 47), myGame.StandardFont, 0.75f, TangramGame.TEXT_COLOR, Anchor.TOP_CENTER);
-            imgElem.addText(Properties.Resources.controlsDialogPage2_msg_precision, new Vector2(720, 47), myGame.StandardFont, 0.75f, TangramGame.TEXT_COLOR, Anchor.TOP_RIGHT);
-
-            imgElem.addText(Properties.Resources.controlsDialogPage2_msg_options, new Vector2(350, 415), myGame.StandardFont, 0.75f, TangramGame.TEXT_COLOR, Anchor.BOTTOM_CENTER);
-            imgElem.addText(Properties.Resources.controlsDialogPage2_msg_rotate, new Vector2(510, 415), myGame.StandardFont, 0.75f, TangramGame.TEXT_COLOR, Anchor.BOTTOM_LEFT);
-            imgElem.addText(Properties.Resources.controlsDialogPage2_msg_select, new Vector2(620, 415), myGame.StandardFont, 0.75f, TangramGame.TEXT_COLOR, Anchor.BOTTOM_RIGHT);
-
-            mLastPage.addElem(imgElem);
-		    // Everything added to mLastPage after this call goes onto the next page.
-		    addPage();
-
             // page 1
             mLastPage.setTextAttributes(myGame.StandardFont, TangramGame.DIALOG_TITLE_COLOR, Align.CENTER);
             mLastPage.addText(Properties.Resources.controlsDialogPage1_title);
@@ -115,6 +90,32 @@ namespace Tangram.UI
             lineElem.addElems(new AtomicElem[] { new TextElem("b", myGame.XBoxSysButtonsFont, Color.White), new TextElem(" - " + Properties.Resources.controlsDialogPage1_msg_options, myGame.StandardFont, 0.75f, TangramGame.TEXT_COLOR) });
             mLastPage.addLine(lineElem);
     
+		    // Everything added to mLastPage after this call goes onto the next page.
+		    addPage();
+
+            // page 2: controls diagram
+            mLastPage.setTextAttributes(myGame.StandardFont, TangramGame.DIALOG_TITLE_COLOR, Align.CENTER);
+            mLastPage.addText(Properties.Resources.controlsDialogPage2_title);
+            mLastPage.addVertPadding(10f);
+
+            mLastPage.setTextAttributes(myGame.StandardFont, 0.75f, TangramGame.TEXT_COLOR);
+            ImageElem imgElem = new ImageElem("Images/controller", Color.White, myGame.Content);
+
+            // Label positions are pixel offsets into the controller image, so they must move
+            // together with any change to that picture.
+            imgElem.addText(Properties.Resources.controlsDialogPage2_msg_moveOrSelect, new Vector2(255, 47), myGame.StandardFont, 0.75f, TangramGame.TEXT_COLOR, Anchor.TOP_LEFT);
+            imgElem.addText(Properties.Resources.controlsDialogPage2_msg_flip, new Vector2(430, 47), myGame.StandardFont, 0.7f, TangramGame.TEXT_COLOR, Anchor.TOP_LEFT);
+            // The anchors differ per label so that each text grows away from the part of the
+            // controller it points at.
+            imgElem.addText(Properties.Resources.controlsDialogPage2_msg_moveAll, new Vector2(585, 47), myGame.StandardFont, 0.75f, TangramGame.TEXT_COLOR, Anchor.TOP_CENTER);
+            imgElem.addText(Properties.Resources.controlsDialogPage2_msg_precision, new Vector2(720, 47), myGame.StandardFont, 0.75f, TangramGame.TEXT_COLOR, Anchor.TOP_RIGHT);
+
+            imgElem.addText(Properties.Resources.controlsDialogPage2_msg_options, new Vector2(350, 415), myGame.StandardFont, 0.75f, TangramGame.TEXT_COLOR, Anchor.BOTTOM_CENTER);
+            imgElem.addText(Properties.Resources.controlsDialogPage2_msg_rotate, new Vector2(510, 415), myGame.StandardFont, 0.75f, TangramGame.TEXT_COLOR, Anchor.BOTTOM_LEFT);
+            imgElem.addText(Properties.Resources.controlsDialogPage2_msg_select, new Vector2(620, 415), myGame.StandardFont, 0.75f, TangramGame.TEXT_COLOR, Anchor.BOTTOM_RIGHT);
+
+            mLastPage.addElem(imgElem);
+
             // Must run after all pages are filled; elements added later would not get laid out.
             calcBoundsAndPositions();
             Background = myGame.createUIBackground();
