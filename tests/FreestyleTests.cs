@@ -30,9 +30,7 @@ namespace Tangram.Tests
         /// <summary>A fresh start, "no" to the tutorial, freestyle, Tangram.</summary>
         private static void startFreestyle(GameSession s)
         {
-            StartTests.signInFirstTime(s);
-            s.down(1);
-            s.press(Buttons.A);
+            StartTests.toMainMenu(s);
             tangram(s, 1);
         }
 

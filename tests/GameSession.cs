@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Reflection;
@@ -220,7 +221,11 @@ namespace Tangram.Tests
         /// <summary>The dialog on top of the dialog stack, or null.</summary>
         public Dialog2DBase TopDialog
         {
-            get { return TheGame.Dialogs.TopDialog; }
+            get
+            {
+                List<Dialog2DBase> stack = GameSession.field<List<Dialog2DBase>>(TheGame.Dialogs, "mStack");
+                return stack.Count > 0 ? stack[stack.Count - 1] : null;
+            }
         }
 
         /// <summary>Reads a private field of the game's own objects.</summary>

@@ -26,15 +26,6 @@ namespace Tangram.Tests
         private static string text(Frame frame) => string.Join(" ", Enumerable.Range(0, frame.Lines.Count).Select(i => string.Concat(
             GameSession.field<List<AtomicElem>>(frame.Lines.getLine(i), "mElems").OfType<TextElem>().Select(t => t.Text))));
 
-        /// <summary>A fresh start answered "no" at the first-visit question.</summary>
-        private static void toMainMenu(GameSession s)
-        {
-            StartTests.signInFirstTime(s);
-            s.down(1);
-            s.press(Buttons.A);
-            s.waitUntil(() => s.TheGame.Phase == Phase.SELECT_GAME, "the main menu");
-        }
-
         private static void pressStart(GameSession s)
         {
             s.waitUntil(() => step(s) == GameInitComponent.MainThreadAction.DETECT_PLAYER, "press START to begin");
@@ -67,7 +58,7 @@ namespace Tangram.Tests
             string dir = GameSession.newDataDir();
             GameSession.play(dir, s =>
             {
-                toMainMenu(s);
+                StartTests.toMainMenu(s);
                 s.down(5);
                 s.press(Buttons.A);
                 s.waitUntil(() => s.TopDialog is YesNoDialog, "the quit question");
@@ -184,7 +175,7 @@ namespace Tangram.Tests
         {
             GameSession.play(GameSession.newDataDir(), s =>
             {
-                toMainMenu(s);
+                StartTests.toMainMenu(s);
                 s.frames(30);
                 Directory.CreateDirectory(Path.Combine(Environment.GetEnvironmentVariable("TANGRAM_DATA_DIR"), "Golden Tangram", "Player", "savegame.sav.tmp"));
                 s.TheGame.SaveGame.MusicVolume = 0.2f;
@@ -199,7 +190,7 @@ namespace Tangram.Tests
         {
             GameSession.play(GameSession.newDataDir(), s =>
             {
-                toMainMenu(s);
+                StartTests.toMainMenu(s);
                 s.down(4);
                 s.press(Buttons.A);
                 s.frames(10);

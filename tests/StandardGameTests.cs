@@ -35,10 +35,7 @@ namespace Tangram.Tests
         /// <summary>Fresh start, "no" to the tutorial, standard game, Tangram: the pattern choice.</summary>
         private static void toPatternChoice(GameSession s)
         {
-            StartTests.signInFirstTime(s);
-            s.down(1);
-            s.press(Buttons.A);
-            s.waitUntil(() => s.TheGame.Phase == Phase.SELECT_GAME, "the main menu");
+            StartTests.toMainMenu(s);
             toTangram(s);
         }
 

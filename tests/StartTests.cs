@@ -24,6 +24,15 @@ namespace Tangram.Tests
             Assert.Equal(Phase.START, s.TheGame.Phase);
         }
 
+        /// <summary>A first start answered "no" to the tutorial: the main menu.</summary>
+        internal static void toMainMenu(GameSession s)
+        {
+            signInFirstTime(s);
+            s.down(1);
+            s.press(Buttons.A);
+            s.waitUntil(() => s.TheGame.Phase == Phase.SELECT_GAME, "the main menu");
+        }
+
         /// <summary>Back to arcade from the main menu, confirmed: the game ends once saved.</summary>
         internal static void backToArcade(GameSession s)
         {
@@ -41,10 +50,7 @@ namespace Tangram.Tests
             string dir = GameSession.newDataDir();
             GameSession.play(dir, s =>
             {
-                signInFirstTime(s);
-                s.down(1);
-                s.press(Buttons.A);
-                s.waitUntil(() => s.TheGame.Phase == Phase.SELECT_GAME, "the main menu");
+                toMainMenu(s);
                 Assert.Equal(Tutorial.Phase.COMPLETE, s.TheGame.SaveGame.TutorialPhase);
                 backToArcade(s);
             });

@@ -178,10 +178,7 @@ namespace Tangram.Tests
         {
             GameSession.play(GameSession.newDataDir(), s =>
             {
-                StartTests.signInFirstTime(s);
-                s.down(1);
-                s.press(Buttons.A);
-                s.waitUntil(() => s.TheGame.Phase == Phase.SELECT_GAME, "the main menu");
+                StartTests.toMainMenu(s);
                 s.down(1);
                 s.press(Buttons.A);
                 s.waitUntil(() => s.TheGame.Phase == Phase.SELECT_PUZZLE, "freestyle's puzzle choice");

@@ -111,20 +111,6 @@ namespace GameLib.UI
         }
 
         /// <summary>
-        /// The dialog on top of the stack (shown and reading the controller), or null.
-        /// </summary>
-        public Dialog2DBase TopDialog
-        {
-            get
-            {
-                lock (mRequests)
-                {
-                    return mStack.Count > 0 ? mStack[mStack.Count - 1] : null;
-                }
-            }
-        }
-
-        /// <summary>
         /// Puts the dialog on top of the stack.
         /// </summary>
         public void showDialog(Dialog2DBase dialog)
