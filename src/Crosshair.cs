@@ -137,14 +137,14 @@ namespace Tangram
         private void startIntro()
         {
             float duration = INTRO_OUTRO_DURATION;
-            float targetScale = INTRO_OUTRO_MAX_SCALE;
-            float targetAlpha = 0f;
+            float startScale = INTRO_OUTRO_MAX_SCALE;
+            float startAlpha = 0f;
             if (mMyGame.Phase == Phase.CROSSHAIR_OUTRO)
             {
-                targetScale = Scale;
-                targetAlpha = Alpha;
+                startScale = Scale;
+                startAlpha = Alpha;
 
-                duration *= (targetScale - 1f) / (INTRO_OUTRO_MAX_SCALE - 1f);
+                duration *= (startScale - 1f) / (INTRO_OUTRO_MAX_SCALE - 1f);
             }
 
             // Clearing after reading the scale and alpha matters; clearing first would lose the
@@ -152,11 +152,11 @@ namespace Tangram
             mIntroOutroAnimation.clear();
 
             UniformScaleAnimation scaleAnim = new UniformScaleAnimation();
-            scaleAnim.scale(this, duration, 1f, targetScale, 1f);
+            scaleAnim.scale(this, duration, 1f, startScale, 1f);
             mIntroOutroAnimation.add(scaleAnim);
 
             AlphaAnimation alphaAnim = new AlphaAnimation();
-            alphaAnim.changeAlpha(this, duration, 1f, targetAlpha, 1f);
+            alphaAnim.changeAlpha(this, duration, 1f, startAlpha, 1f);
             mIntroOutroAnimation.add(alphaAnim);
 
             mMyGame.SoundBank.PlayCue("crosshairShow");
@@ -173,11 +173,11 @@ namespace Tangram
         {
             float duration = INTRO_OUTRO_DURATION;
             float startScale = 1f;
-            float targetAlpha = 1f;
+            float startAlpha = 1f;
             if (mMyGame.Phase == Phase.CROSSHAIR_INTRO)
             {
                 startScale = Scale;
-                targetAlpha = Alpha;
+                startAlpha = Alpha;
 
                 duration *= (INTRO_OUTRO_MAX_SCALE - startScale) / (INTRO_OUTRO_MAX_SCALE - 1f);
             }
@@ -189,7 +189,7 @@ namespace Tangram
             mIntroOutroAnimation.add(scaleAnim);
 
             AlphaAnimation alphaAnim = new AlphaAnimation();
-            alphaAnim.changeAlpha(this, duration, 1f, targetAlpha, 0f);
+            alphaAnim.changeAlpha(this, duration, 1f, startAlpha, 0f);
             mIntroOutroAnimation.add(alphaAnim);
 
             mMyGame.SoundBank.PlayCue("crosshairShow");

@@ -29,7 +29,7 @@ namespace Tangram {
         /// <summary>
         /// The maximum inclination angle when the left stick is used to select new tan.
         /// </summary>
-        private static readonly float MAX_SELECT_ANGLE_DERIVATION = MathHelper.ToRadians(20f);
+        private static readonly float MAX_SELECT_ANGLE_DEVIATION = MathHelper.ToRadians(20f);
 
         /// <summary>
         /// The duration of the crosshair moving to a new selected tan.
@@ -390,7 +390,7 @@ namespace Tangram {
         private void moveTan(GamePadState pad, float elapsedSeconds) {
             Vector2 leftStick = pad.ThumbSticks.Left;
 
-            float moveVar = elapsedSeconds * 1000;
+            float elapsedMilliseconds = elapsedSeconds * 1000;
 
             // A new tan pos is calculated, tan is set and rotation/flipping may only be performed if the new
             // position is still inside of bounds.
@@ -402,8 +402,8 @@ namespace Tangram {
                 if (mTutorial == null || mTutorial.allowMove()) {
                     if (leftStick.X != 0 || leftStick.Y != 0) {
 
-                        // with moveVar multiplication at the end, the chance of skipping an overlapping is really neglible
-                        leftStick *= (float)Math.Pow(leftStick.Length(), 3.0) * MOVE_SPEED * mMyGame.SaveGame.LStickSensitivity * moveVar;
+                        // with elapsedMilliseconds multiplication at the end, the chance of skipping an overlapping is really neglible
+                        leftStick *= (float)Math.Pow(leftStick.Length(), 3.0) * MOVE_SPEED * mMyGame.SaveGame.LStickSensitivity * elapsedMilliseconds;
                         if (pad.Buttons.B == ButtonState.Pressed) {
                             // Holding B slows movement tenfold for fine placement.
                             leftStick /= 10;
@@ -470,9 +470,9 @@ namespace Tangram {
                             // If the target is outside the board, the tan is pulled back by its
                             // overshoot so it rests against the edge. The position is only set if
                             // that differs from where it already is.
-                            Vector2 outsideBoundsLenghts = mTans[mSelectedIndex].Shape.getMaxDistanceFromBoundsWithPosition(posX, posY, DESK_BOUNDS);
-                            posX -= outsideBoundsLenghts.X;
-                            posY -= outsideBoundsLenghts.Y;
+                            Vector2 outsideBoundsLengths = mTans[mSelectedIndex].Shape.getMaxDistanceFromBoundsWithPosition(posX, posY, DESK_BOUNDS);
+                            posX -= outsideBoundsLengths.X;
+                            posY -= outsideBoundsLengths.Y;
                             if (posX != selTanPos.X || posY != selTanPos.Y) {
                                 mTans[mSelectedIndex].setPos(posX, posY, 0f);
                                 mCrosshair.setPos(posX, posY, 1f);
@@ -486,8 +486,8 @@ namespace Tangram {
                 float rightStickX = pad.ThumbSticks.Right.X;
                 if (mTutorial == null || mTutorial.allowRotate()) {
                     if (rightStickX != 0) {
-                        // with moveVar multiplication at the end, the chance of skipping an overlapping is really neglible
-                        float rotValue = rightStickX * rightStickX * (-Math.Sign(rightStickX) * moveVar) * ROTATION_SPEED;
+                        // with elapsedMilliseconds multiplication at the end, the chance of skipping an overlapping is really neglible
+                        float rotValue = rightStickX * rightStickX * (-Math.Sign(rightStickX) * elapsedMilliseconds) * ROTATION_SPEED;
                         if (rotValue != 0) {
                             float oldRasterRotation = mTans[mSelectedIndex].getRasterRotation();
                             mTans[mSelectedIndex].addRotation(rotValue);
@@ -551,11 +551,11 @@ namespace Tangram {
                             anim = (GenericAnimation)mBloomAnim.add(new GenericAnimation());
                             // Bloom threshold, intensity and blur are animated away from their
                             // resting values of 0.75, 1 and 2, which resetBloomIntensity restores.
-                            anim.change(new SetValueDelegate(mBloomEffect.setmBloomThreshold), 0.2f, 1f, mBloomEffect.BloomThreshold, 0.25f,  0.5f);
+                            anim.change(new SetValueDelegate(mBloomEffect.setBloomThreshold), 0.2f, 1f, mBloomEffect.BloomThreshold, 0.25f,  0.5f);
                             anim = (GenericAnimation)mBloomAnim.add(new GenericAnimation());
-                            anim.change(new SetValueDelegate(mBloomEffect.setmBloomIntensity), 0.2f, 1f, mBloomEffect.BloomIntensity, 2f, 1f);
+                            anim.change(new SetValueDelegate(mBloomEffect.setBloomIntensity), 0.2f, 1f, mBloomEffect.BloomIntensity, 2f, 1f);
                             anim = (GenericAnimation)mBloomAnim.add(new GenericAnimation());
-                            anim.change(new SetValueDelegate(mBloomEffect.setmBlurAmount), 0.2f, 1f, mBloomEffect.BlurAmount, 10f, 4f);
+                            anim.change(new SetValueDelegate(mBloomEffect.setBlurAmount), 0.2f, 1f, mBloomEffect.BlurAmount, 10f, 4f);
 
                             mMyGame.SoundBank.PlayCue("successChimes");
                             mCurrentPatternSolved = true;
@@ -573,7 +573,7 @@ namespace Tangram {
                     if (leftStick.X != 0 || leftStick.Y != 0) {
 
                         // no correction to position, as we don't have a selected tan as focus and we can't care for several ones.
-                        leftStick *= (float)Math.Pow(leftStick.Length(), 3.0) * MOVE_SPEED * moveVar;
+                        leftStick *= (float)Math.Pow(leftStick.Length(), 3.0) * MOVE_SPEED * elapsedMilliseconds;
 
                         bool posSet = true;
                         // The move is accepted only if every tan stays inside the board. The loop
@@ -655,9 +655,9 @@ namespace Tangram {
         /// Reset bloom effect to normal.
         /// </summary>
         public void resetBloomIntensity() {
-            mBloomEffect.setmBloomThreshold(0.75f);
-            mBloomEffect.setmBloomIntensity(1f);
-            mBloomEffect.setmBlurAmount(2f);
+            mBloomEffect.setBloomThreshold(0.75f);
+            mBloomEffect.setBloomIntensity(1f);
+            mBloomEffect.setBlurAmount(2f);
 
             mBloomAnim.clear();
         }
@@ -692,30 +692,30 @@ namespace Tangram {
             Vector3 selectedTanPos = mTans[mSelectedIndex].Pos;
             GameLib.Util.calcRotationAsRad(leftStick.X, leftStick.Y);
 
-            float maxDistance = float.MaxValue;
-            int maxDistanceIndex = -1;
+            float nearestDistance = float.MaxValue;
+            int nearestIndex = -1;
             for (int i = 0; i < mTans.Length; i++) {
                 if (i != mSelectedIndex) {
                     Vector3 relPos = mTans[i].Pos - selectedTanPos;
                     float distance = relPos.Length();
                     // Of the tans within 20 degrees of the stick direction, the nearest one is
                     // chosen. If none fall in that cone, nothing changes.
-                    if (distance < maxDistance) {
-                        float angleInterval = GameLib.Util.getAngleBetweenVectors(leftStick.X, leftStick.Y, relPos.X, relPos.Y);
-                        if (angleInterval < MAX_SELECT_ANGLE_DERIVATION) {
-                            maxDistance = distance;
-                            maxDistanceIndex = i;
+                    if (distance < nearestDistance) {
+                        float angle = GameLib.Util.getAngleBetweenVectors(leftStick.X, leftStick.Y, relPos.X, relPos.Y);
+                        if (angle < MAX_SELECT_ANGLE_DEVIATION) {
+                            nearestDistance = distance;
+                            nearestIndex = i;
                         }
                     }
                 }
             }
 
-            if (maxDistanceIndex > -1) {
+            if (nearestIndex > -1) {
                 mTans[mSelectedIndex].setSelected(false);
                 // mSelectedIndex stays -1 until the crosshair arrives, so no tan can be moved
                 // during the crosshair move.
                 mSelectedIndex = -1;
-                mNextSelectedIndex = maxDistanceIndex;
+                mNextSelectedIndex = nearestIndex;
 
                 float posX = mTans[mNextSelectedIndex].Pos.X;
                 float posY = mTans[mNextSelectedIndex].Pos.Y;
@@ -822,15 +822,15 @@ namespace Tangram {
             dialog.Background = mMyGame.createUIBackground();
             mMyGame.Dialogs.showDialog(dialog);
 
-            string scoreString = mMyGame.GameInitComponent.Gamertag;  // used here, as mMyGame.Gamertag is not init in face-to-face mode
+            string patternData = mMyGame.GameInitComponent.Gamertag;  // used here, as mMyGame.Gamertag is not init in face-to-face mode
             for (int i = 0; i < mTans.Length; i++) {
                 // Each tan is stored relative to the pattern centre, so a saved pattern does not
                 // depend on where it was built on the desk. Entries are separated by "/" and
                 // follow the gamertag.
-                scoreString += ("/" + mTans[i].getValuesAsString(posXPatternCenter, posYPatternCenter));
+                patternData += ("/" + mTans[i].getValuesAsString(posXPatternCenter, posYPatternCenter));
             }
 
-            GameData.PatternInfo patternInfo = mMyGame.GameData.saveNewPattern(mMyGame.PuzzleType, scoreString);
+            GameData.PatternInfo patternInfo = mMyGame.GameData.saveNewPattern(mMyGame.PuzzleType, patternData);
             // The new pattern is appended to the in-memory list as well, so it can be selected
             // without reloading.
             mMyGame.Patterns[mMyGame.PuzzleType].Add(new Pattern(mMyGame.PuzzleType, patternInfo, mMyGame.Content));

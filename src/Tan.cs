@@ -164,13 +164,13 @@ namespace Tangram
             mRealRotation += value;
             // The model, the shape and both markers all get the snapped value, so what is drawn
             // matches what the collision shape tests.
-            float rasterRoatation = (float)System.Math.Round(mRealRotation / ROTATION_RASTER) * ROTATION_RASTER;
+            float rasterRotation = (float)System.Math.Round(mRealRotation / ROTATION_RASTER) * ROTATION_RASTER;
             
-            base.setRotation(RotateAnimation3D.Axis.Z, rasterRoatation); // update model rotation
-            mShape.Rotation = rasterRoatation; // update shape rotation
+            base.setRotation(RotateAnimation3D.Axis.Z, rasterRotation); // update model rotation
+            mShape.Rotation = rasterRotation; // update shape rotation
 
-            mSelectedImage.setRotation(RotateAnimation3D.Axis.Z, rasterRoatation);
-            mNoDropImage.setRotation(RotateAnimation3D.Axis.Z, rasterRoatation);
+            mSelectedImage.setRotation(RotateAnimation3D.Axis.Z, rasterRotation);
+            mNoDropImage.setRotation(RotateAnimation3D.Axis.Z, rasterRotation);
         }
 
 		public override void setPos(float x, float y, float z)

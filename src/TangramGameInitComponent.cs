@@ -39,7 +39,7 @@ namespace Tangram
         private const int PATTERN_SOURCE_HEIGHT = 188;
         private const int PATTERN_SOURCE_X_COUNT = 8;
         private const int PATTERN_SOURCE_Y_COUNT = 5;
-        private const int PATTERN_NUMBER = 10;
+        private const int GAMER_PICTURE_GAP = 10;
 
         private TextElem mMessage;
         private Frame mDefineZoomMessage;
@@ -92,18 +92,18 @@ namespace Tangram
             // The before/after-change animations fade the text out and back in whenever
             // mMessage.Text is assigned. Together they take 2 x 0.25 s, and the show*Message
             // methods return that as their delay.
-            AlphaFadeOut save1 = new AlphaFadeOut(mMessage, TEXT_FADE_IN_FADE_OUT_DURATION);
-            mAnimations.add(save1);
-            mMessage.addBeforeChangeAnimation(save1);
-            AlphaFadeIn save2 = new AlphaFadeIn(mMessage, TEXT_FADE_IN_FADE_OUT_DURATION);
-            mAnimations.add(save2);
-            mMessage.addAfterChangeAnimation(save2);
+            AlphaFadeOut textFadeOut = new AlphaFadeOut(mMessage, TEXT_FADE_IN_FADE_OUT_DURATION);
+            mAnimations.add(textFadeOut);
+            mMessage.addBeforeChangeAnimation(textFadeOut);
+            AlphaFadeIn textFadeIn = new AlphaFadeIn(mMessage, TEXT_FADE_IN_FADE_OUT_DURATION);
+            mAnimations.add(textFadeIn);
+            mMessage.addAfterChangeAnimation(textFadeIn);
 
             mGamerPictureFade = new GenericAnimation();
             mAnimations.add(mGamerPictureFade);
             // A 64 x 64 picture at x 608..672, centred on 640. It sits above the message: 296 -
             // half the text height - 10.
-            mGamerPictureDestRect = new Rectangle(608, 296 - (int)mMessage.Bounds.Y / 2 - PATTERN_NUMBER, 64, 64);
+            mGamerPictureDestRect = new Rectangle(608, 296 - (int)mMessage.Bounds.Y / 2 - GAMER_PICTURE_GAP, 64, 64);
 
             mPulse = new UniformScaleLoop(mMessage, 1.1f, 1.0f, 1.0f, 0.75f);
             mPulse.Loop = true;
@@ -128,51 +128,51 @@ namespace Tangram
                 mPatternTimer.update((float)gameTime.ElapsedGameTime.TotalSeconds);
                 if (mPatternTimer.isExpired())
                 {
-                    // Cycles through all 40 sheet cells. For example, counter 13 gives comb 13,
+                    // Cycles through all 40 sheet cells. For example, counter 13 gives cell 13,
                     // row 1, col 5, so the source rectangle is (740, 188, 148, 188). Counter 40
                     // wraps back to cell 0.
-                    int comb = mPatternCounter % (PATTERN_SOURCE_X_COUNT * PATTERN_SOURCE_Y_COUNT);
-                    int row = comb / PATTERN_SOURCE_X_COUNT;
-                    int col = comb - row * PATTERN_SOURCE_X_COUNT;
+                    int cell = mPatternCounter % (PATTERN_SOURCE_X_COUNT * PATTERN_SOURCE_Y_COUNT);
+                    int row = cell / PATTERN_SOURCE_X_COUNT;
+                    int col = cell - row * PATTERN_SOURCE_X_COUNT;
                     Rectangle source = new Rectangle(col * PATTERN_SOURCE_WIDTH, row * PATTERN_SOURCE_HEIGHT, PATTERN_SOURCE_WIDTH, PATTERN_SOURCE_HEIGHT);
                     Sprite sprite = new Sprite("Images/samplePatterns", START_POS, source,
                                                Color.White, mMyGame.Content);
 
-                    AnimationContainer aContainer = new AnimationContainer();
+                    AnimationContainer animations = new AnimationContainer();
 
                     // fade
-                    AlphaAnimation a = new AlphaAnimation();
-                    a.init(sprite, 0.0f);
-                    a.addAlphas(PATTERN_FADE_DURATION, 1, 1);
+                    AlphaAnimation alphaAnim = new AlphaAnimation();
+                    alphaAnim.init(sprite, 0.0f);
+                    alphaAnim.addAlphas(PATTERN_FADE_DURATION, 1, 1);
                     // An infinite value for the middle segment keeps alpha at 1 for the whole show
                     // period.
-                    a.addAlphas(PATTERN_SHOW_DURATION, 1, float.PositiveInfinity);
-                    a.addAlphas(PATTERN_FADE_DURATION, 1, 0);
-                    a.start(); 
-                    aContainer.add(a);
+                    alphaAnim.addAlphas(PATTERN_SHOW_DURATION, 1, float.PositiveInfinity);
+                    alphaAnim.addAlphas(PATTERN_FADE_DURATION, 1, 0);
+                    alphaAnim.start(); 
+                    animations.add(alphaAnim);
 
                     // scale
-                    UniformScaleAnimation s = new UniformScaleAnimation();
-                    s.scale(sprite, PATTERN_TOTAL_DURATION, 1.0f, 0.5f, 1.25f);
-                    aContainer.add(s);
+                    UniformScaleAnimation scaleAnim = new UniformScaleAnimation();
+                    scaleAnim.scale(sprite, PATTERN_TOTAL_DURATION, 1.0f, 0.5f, 1.25f);
+                    animations.add(scaleAnim);
 
                     // rotate
-                    RotateAnimation2D r = new RotateAnimation2D();
+                    RotateAnimation2D rotateAnim = new RotateAnimation2D();
                     // Random start angle in [0, 2π). The turn amount is π ± π/4, so each pattern
                     // rotates between 135° and 225°.
                     float randomStartRotation = (float)(mRandom.NextDouble() * MathHelper.TwoPi);
-                    r.rotateBy(sprite, PATTERN_TOTAL_DURATION, 1.0f, randomStartRotation,
-                               PATTERN_ROTATION + (float)(mRandom.NextDouble() - 0.5) * 2.0f * MathHelper.PiOver4);
-                    aContainer.add(r);
+                    rotateAnim.rotateBy(sprite, PATTERN_TOTAL_DURATION, 1.0f, randomStartRotation,
+                                        PATTERN_ROTATION + (float)(mRandom.NextDouble() - 0.5) * 2.0f * MathHelper.PiOver4);
+                    animations.add(rotateAnim);
 
                     // move
-                    MoveAnimation2D m = new MoveAnimation2D();
+                    MoveAnimation2D moveAnim = new MoveAnimation2D();
                     // The post-increment advances the counter for the next pattern. Even counts
                     // head left to x = 0, odd counts head right to x = 1280.
-                    m.move(sprite, PATTERN_TOTAL_DURATION, 1.0f, START_POS + Vector2.UnitX *
-                           (mPatternCounter++ % 2 == 0 ? -PATTERN_MOVE_DISTANCE : PATTERN_MOVE_DISTANCE));
-                    aContainer.add(m);
-                    mPatterns.Add(new PatternInfo(sprite, aContainer));
+                    moveAnim.move(sprite, PATTERN_TOTAL_DURATION, 1.0f, START_POS + Vector2.UnitX *
+                                  (mPatternCounter++ % 2 == 0 ? -PATTERN_MOVE_DISTANCE : PATTERN_MOVE_DISTANCE));
+                    animations.add(moveAnim);
+                    mPatterns.Add(new PatternInfo(sprite, animations));
 
                     // Spawns a new pattern every 0.9 s (a tenth of the 9 s lifetime), so about ten
                     // are on screen at once.
@@ -184,9 +184,9 @@ namespace Tangram
                 // freed index.
                 for (int i = mPatterns.Count - 1; i >= 0; i--)
                 {
-                    PatternInfo pi = mPatterns[i];
-                    pi.mAnimations.update(seconds);
-                    if (!pi.mAnimations.isRunning())
+                    PatternInfo pattern = mPatterns[i];
+                    pattern.mAnimations.update(seconds);
+                    if (!pattern.mAnimations.isRunning())
                     {
                         mPatterns.RemoveAt(i);
                     }
@@ -207,9 +207,9 @@ namespace Tangram
             {
                 if (mPatterns != null)
                 {
-                    foreach (PatternInfo pi in mPatterns)
+                    foreach (PatternInfo pattern in mPatterns)
                     {
-                        pi.mSprite.draw(mSpriteBatch);
+                        pattern.mSprite.draw(mSpriteBatch);
                     }
                 }
                 mMessage.draw(mSpriteBatch);
@@ -250,7 +250,7 @@ namespace Tangram
 
         private void showTutorialQuestion(string title, string subtitle, Tutorial.Phase tutorialStartPhase)
         {
-            YesNoDialog d = new YesNoDialog(title, subtitle, YesNoDialog.Choice.YES,
+            YesNoDialog dialog = new YesNoDialog(title, subtitle, YesNoDialog.Choice.YES,
                 Properties.Resources.msg_yes, Properties.Resources.msg_no,
                 "menuSelect", TangramGame.DIALOG_TITLE_COLOR, TangramGame.DIALOG_CHOICE_COLOR, mMyGame,
                 delegate(bool yesChoice)
@@ -268,8 +268,8 @@ namespace Tangram
                         ((TangramGame)mMyGame).switchPhase(Phase.SELECT_GAME);
                     }
                 });
-            d.Background = ((TangramGame)mMyGame).createUIBackground();
-            mMyGame.Dialogs.showDialog(d);
+            dialog.Background = ((TangramGame)mMyGame).createUIBackground();
+            mMyGame.Dialogs.showDialog(dialog);
         }
 
         override protected int showLoadingGameDataMessage()

@@ -82,17 +82,17 @@ namespace GameLib.Scene
             get { return mBlurAmount; }
         }
 
-        public void setmBloomThreshold(float value)
+        public void setBloomThreshold(float value)
         {
             mBloomThreshold = MathHelper.Clamp(value, 0f, 0.99f);
         }
 
-        public void setmBloomIntensity(float value)
+        public void setBloomIntensity(float value)
         {
             mBloomIntensity = Math.Max(0f, value);
         }
 
-        public void setmBlurAmount(float value)
+        public void setBlurAmount(float value)
         {
             mBlurAmount = Math.Max(0f, value);
         }

@@ -127,8 +127,8 @@ namespace Tangram.UI {
 				mMyGame.SoundBank.PlayCue("menuSelect");
 			} else {
 				// The 0.3 is the stick threshold passed to getStickDirection2UpDown.
-				StickControl.Dir up = mStick.getStickDirection2UpDown(pad, elapsedSeconds, 0.3f);
-				if (up == StickControl.Dir.UP) {
+				StickControl.Dir dir = mStick.getStickDirection2UpDown(pad, elapsedSeconds, 0.3f);
+				if (dir == StickControl.Dir.UP) {
 					selectChoice(false);
 					--mSelectedChoice;
 					if (mSelectedChoice < 0) {
@@ -138,7 +138,7 @@ namespace Tangram.UI {
 					}
 					selectChoice(true);
 					mMyGame.SoundBank.PlayCue("menuChange");
-				} else if (up == StickControl.Dir.DOWN) {
+				} else if (dir == StickControl.Dir.DOWN) {
 					selectChoice(false);
 					++mSelectedChoice;
 					if (mSelectedChoice > mIndexOfLastChoice - mIndexOfFirstChoice) {

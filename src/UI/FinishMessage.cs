@@ -18,19 +18,19 @@ namespace Tangram.UI {
             mMyGame = myGame;
             Anchor = Anchor.BOTTOM;
 
-            string myString = Properties.Resources.desk_msg_pressStartForMenu;
+            string message = Properties.Resources.desk_msg_pressStartForMenu;
             // The resource text must contain "{0}", which is replaced by the button glyph. Without
             // it, IndexOf returns -1 and Substring throws.
-            int delIndex = myString.IndexOf("{0}");
+            int glyphIndex = message.IndexOf("{0}");
 
             mLines.setTextAttributes(myGame.StandardFont, 0.75f, TangramGame.TEXT_COLOR, Align.CENTER);
-            mText = mLines.addText(myString.Substring(0, delIndex));
+            mText = mLines.addText(message.Substring(0, glyphIndex));
             mLines.setTextAttributes(myGame.XBoxSysButtonsFont, 1f, Color.White, Align.CENTER);
             // In the button-glyph font, "b" draws the button symbol.
             mLines.addText("b");
             mLines.setTextAttributes(myGame.StandardFont, 0.75f, TangramGame.TEXT_COLOR, Align.CENTER);
             // Only the text after the glyph is faded in, because mText is reassigned here.
-            mText = mLines.addText(myString.Substring(delIndex + 3));
+            mText = mLines.addText(message.Substring(glyphIndex + 3));
 
             calcBoundsAndPositions();
 

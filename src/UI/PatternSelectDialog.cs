@@ -30,7 +30,7 @@ namespace Tangram.UI {
         /// </summary>
         private static UsageMessage sUsageMessage;
         protected TangramGame mMyGame;
-        private StickControl mLeftstick = StickControl.getControl(StickControl.St.LEFT);
+        private StickControl mLeftStick = StickControl.getControl(StickControl.St.LEFT);
         private ButtonControl mAButton = ButtonControl.getControl(ButtonControl.Bt.A);
         private ButtonControl mBButton = ButtonControl.getControl(ButtonControl.Bt.B);
         private ButtonControl mBackButton = ButtonControl.getControl(ButtonControl.Bt.Back);
@@ -132,7 +132,7 @@ namespace Tangram.UI {
             } else if (mRightShoulderButton.isTriggered(pad, elapsedSeconds, 0.4f)) {
                 mStrip.changeCurrentPatternIndex(4);
             } else {
-                StickControl.Dir dir = mLeftstick.getStickDirection2LeftRight(pad, elapsedSeconds);
+                StickControl.Dir dir = mLeftStick.getStickDirection2LeftRight(pad, elapsedSeconds);
                 if (dir == StickControl.Dir.Left) {
                     mStrip.changeCurrentPatternIndex(-1);
                 } else if (dir == StickControl.Dir.Right) {
@@ -292,33 +292,33 @@ namespace Tangram.UI {
 
             // helpers =============
             protected override void calculatePos() {
-                int I = mMyGame.PuzzleType.CurrentPattern;
+                int current = mMyGame.PuzzleType.CurrentPattern;
 
                 // Centres the current pattern. Its neighbours are laid out leftward and rightward,
                 // each separated by PATTERN_GAP.
-                float xC = mOriPos.X + mOrigin.X - mPatterns[I].Bounds.X / 2f;
+                float xC = mOriPos.X + mOrigin.X - mPatterns[current].Bounds.X / 2f;
                 float yC = mOriPos.Y;
-                mPatterns[I].setPosInfo(new Vector2(xC, yC));
+                mPatterns[current].setPosInfo(new Vector2(xC, yC));
 
                 float x = 0f;
-                for (int i = I - 1; i >= 0; i--) {
+                for (int i = current - 1; i >= 0; i--) {
                     x -= PATTERN_GAP + mPatterns[i].Bounds.X;
                     mPatterns[i].setPosInfo(new Vector2(xC+x, yC));
                 }
 
-                x = mPatterns[I].Bounds.X + PATTERN_GAP;
-                for (int i = I + 1; i < mPatterns.Length; i++) {
+                x = mPatterns[current].Bounds.X + PATTERN_GAP;
+                for (int i = current + 1; i < mPatterns.Length; i++) {
                     mPatterns[i].setPosInfo(new Vector2(xC+x, yC));
                     x += mPatterns[i].Bounds.X + PATTERN_GAP;
                 }
             }
 
             public override void draw(SpriteBatch spriteBatch) {
-                int I = mMyGame.PuzzleType.CurrentPattern;
+                int current = mMyGame.PuzzleType.CurrentPattern;
 
-                mPatterns[I].draw(spriteBatch, true);
+                mPatterns[current].draw(spriteBatch, true);
 
-                for (int i = I - 1; i >= 0; i--) {
+                for (int i = current - 1; i >= 0; i--) {
                     // Stops at the first preview whose right edge is off screen on the left.
                     // Positions shrink monotonically leftward, so all the rest are off screen too.
                     if (mPatterns[i].Pos.X + mPatterns[i].Bounds.X / 2f <= 0) {
@@ -327,7 +327,7 @@ namespace Tangram.UI {
                     mPatterns[i].draw(spriteBatch, false);
                 }
 
-                for (int i = I + 1; i < mPatterns.Length; i++) {
+                for (int i = current + 1; i < mPatterns.Length; i++) {
                     // Same cut on the right. The 1280 value is used here as the screen width.
                     if (mPatterns[i].Pos.X - mPatterns[i].Bounds.X / 2f >= 1280f) {
                         break;
@@ -342,29 +342,29 @@ namespace Tangram.UI {
                     return;
                 }
 
-                int I = mMyGame.PuzzleType.CurrentPattern;
-                int II = I + direction;
+                int current = mMyGame.PuzzleType.CurrentPattern;
+                int target = current + direction;
                 float dX = 0f;
                 if (direction < 0) {
                     // The clamp lets a jump of four stop at the first or last pattern instead of
                     // being refused. For example, index 2 with a jump of -4 lands on 0.
-                    II = System.Math.Max(II, 0);
+                    target = System.Math.Max(target, 0);
                     // Scroll distance runs centre to centre: half of each end preview, plus one
                     // gap, plus the full width and gap of each preview skipped.
-                    dX = (mPatterns[I].Bounds.X + mPatterns[II].Bounds.X) / 2f + PATTERN_GAP;
-                    for (int i = I - 1; i > II; i--) {
+                    dX = (mPatterns[current].Bounds.X + mPatterns[target].Bounds.X) / 2f + PATTERN_GAP;
+                    for (int i = current - 1; i > target; i--) {
                         dX += mPatterns[i].Bounds.X + PATTERN_GAP;
                     }
                 } else {
-                    II = System.Math.Min(II, mPatterns.Length - 1);
-                    dX = -(mPatterns[I].Bounds.X + mPatterns[II].Bounds.X) / 2f - PATTERN_GAP;
-                    for (int i = I + 1; i < II; i++) {
+                    target = System.Math.Min(target, mPatterns.Length - 1);
+                    dX = -(mPatterns[current].Bounds.X + mPatterns[target].Bounds.X) / 2f - PATTERN_GAP;
+                    for (int i = current + 1; i < target; i++) {
                         dX -= mPatterns[i].Bounds.X + PATTERN_GAP;
                     }
                 }
                 // Set before updateDisplay so the text describes the new target while the strip is
                 // still moving.
-                mMyGame.PuzzleType.CurrentPattern = II;
+                mMyGame.PuzzleType.CurrentPattern = target;
                 
                 mAnimation.init(mPatterns);
                 mAnimation.addMoveByX(BROWSE_SPEED, BROWSE_ANIM_FACTOR, new float[] { dX });

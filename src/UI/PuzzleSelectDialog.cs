@@ -67,7 +67,7 @@ namespace Tangram.UI {
         /// <param name="puzzleType">the type of the now selected puzzle</param>
         /// <param name="subtitle">the name of the type</param>
         private void selectionForStandardGame(PuzzleType puzzleType, string subtitle) {
-            string stage = "menuSelect";
+            string selectSoundName = "menuSelect";
             // The false flag asks for the standard saved puzzle, and true in the freestyle method
             // asks for the freestyle one, so the two kinds keep separate saves per puzzle type.
             List<string> activePuzzleData = mMyGame.SaveGame.getCurrentlyActivePuzzleData(puzzleType, false);
@@ -83,7 +83,7 @@ namespace Tangram.UI {
                 return;
             }
 
-            YesNoDialogClosedDelegate d = delegate(bool yesChoice) {
+            YesNoDialogClosedDelegate closedDelegate = delegate(bool yesChoice) {
                 if (yesChoice) {
                     // The current pattern has to be set before SHUFFLE and PLAY so that the
                     // restored pieces belong to the saved pattern.
@@ -101,14 +101,14 @@ namespace Tangram.UI {
                 }
             };
 
-            YesNoDialog yn = new YesNoDialog(Properties.Resources.continueSavedPuzzleDialog_title,
+            YesNoDialog dialog = new YesNoDialog(Properties.Resources.continueSavedPuzzleDialog_title,
                                              subtitle, 0,
                                              Properties.Resources.msg_yes, Properties.Resources.msg_no,
-                                             stage, TangramGame.DIALOG_TITLE_COLOR, TangramGame.DIALOG_CHOICE_COLOR,
-                                             mMyGame, d);
+                                             selectSoundName, TangramGame.DIALOG_TITLE_COLOR, TangramGame.DIALOG_CHOICE_COLOR,
+                                             mMyGame, closedDelegate);
 
-            yn.Background = mMyGame.createUIBackground();
-            mMyGame.Dialogs.showDialog(yn);
+            dialog.Background = mMyGame.createUIBackground();
+            mMyGame.Dialogs.showDialog(dialog);
         }
 
         /// <summary>
@@ -118,7 +118,7 @@ namespace Tangram.UI {
         /// <param name="puzzleType">the type of the now selected puzzle</param>
         /// <param name="subtitle">the name of the type</param>
         private void selectionForFreestyleGame(PuzzleType puzzleType, string subtitle) {
-            string stage = "menuSelect";
+            string selectSoundName = "menuSelect";
             List<string> activePuzzleData = mMyGame.SaveGame.getCurrentlyActivePuzzleData(puzzleType, true);
 
             if (activePuzzleData == null) {
@@ -126,7 +126,7 @@ namespace Tangram.UI {
                 return;
             }
 
-            YesNoDialogClosedDelegate d = delegate(bool yesChoice) {
+            YesNoDialogClosedDelegate closedDelegate = delegate(bool yesChoice) {
                 if (yesChoice) {
                     mMyGame.switchPhase(Phase.SHUFFLE);
                     mMyGame.switchPhase(Phase.PLAY);
@@ -140,14 +140,14 @@ namespace Tangram.UI {
                 }
             };
 
-            YesNoDialog yn = new YesNoDialog(Properties.Resources.continueSavedPuzzleDialog_title,
+            YesNoDialog dialog = new YesNoDialog(Properties.Resources.continueSavedPuzzleDialog_title,
                                              subtitle, 0,
                                              Properties.Resources.msg_yes, Properties.Resources.msg_no,
-                                             stage, TangramGame.DIALOG_TITLE_COLOR, TangramGame.DIALOG_CHOICE_COLOR,
-                                             mMyGame, d);
+                                             selectSoundName, TangramGame.DIALOG_TITLE_COLOR, TangramGame.DIALOG_CHOICE_COLOR,
+                                             mMyGame, closedDelegate);
 
-            yn.Background = mMyGame.createUIBackground();
-            mMyGame.Dialogs.showDialog(yn);
+            dialog.Background = mMyGame.createUIBackground();
+            mMyGame.Dialogs.showDialog(dialog);
         }
 
         /// <summary>
