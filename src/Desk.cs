@@ -777,8 +777,7 @@ namespace Tangram {
         /// </summary>
         /// <param name="elapsedSeconds">The elapsed time since last call in seconds.</param>
         private void moveCrosshairToNewTan(float elapsedSeconds) {
-            bool doUpdate = mCrosshairMoveAnimation.isRunning();
-            if (doUpdate) {
+            if (mCrosshairMoveAnimation.isRunning()) {
                 mCrosshairMoveAnimation.update(elapsedSeconds);
             } else {
                 mSelectedIndex = mNextSelectedIndex;

@@ -53,7 +53,7 @@ namespace Tangram
     		{
     			// Changes only on an actual state switch; setPos is re-called so the z lift from
     			// NO_DROP_Z_POS is added or removed.
-    			if (value == true)
+    			if (value)
                 {
                     if (!mNoDrop)
                     {

@@ -199,13 +199,11 @@ namespace Tangram
 		{
 			#region load user created patterns
 			mGameData = new GameData(this);
-			Pattern tmpPattern;
 			foreach (PuzzleType type in PuzzleType.TYPES)
 			{
 				foreach (GameData.PatternInfo pattern in mGameData.getUserDefinedPatterns(type))
 				{
-					tmpPattern = new Pattern(type, pattern, Content);
-					mPatterns[type].Add(tmpPattern);
+					mPatterns[type].Add(new Pattern(type, pattern, Content));
 				}
 			}
 			#endregion

@@ -21,22 +21,19 @@ namespace Tangram.UI
 		    mWrapStartToEnd = false;
 
             // init
-            LineElem backCtrl = new LineElem();
-            mBackCtrl = backCtrl;
+            mBackCtrl = new LineElem();
             // The single letters below are glyph codes in the controller icon fonts, not text; the
             // same letter means a different icon in a different font.
-            backCtrl.addElems(myGame.XBoxStickArrowsLeftRightFont, 0.5f, Color.White, new string[] { "a" });
-            backCtrl.addElems(myGame.XBoxSticksFont, 0.5f, Color.White, new string[] { "a" });
-            backCtrl.addElems(myGame.StandardFont, 0.75f, TangramGame.TEXT_COLOR, new string[] { " " + Properties.Resources.msg_previousPage });
-            LineElem nextCtrl = new LineElem();
-            mNextCtrl = nextCtrl;
-            nextCtrl.addElems(myGame.StandardFont, 0.75f, TangramGame.TEXT_COLOR, new string[] { Properties.Resources.msg_nextPage + " " });
-            nextCtrl.addElems(myGame.XBoxSticksFont, 0.5f, Color.White, new string[] { "a" });
-            nextCtrl.addElems(myGame.XBoxStickArrowsLeftRightFont, 0.5f, Color.White, new string[] { "b" });
-            LineElem quitCtrl = new LineElem();
-            mQuitCtrl = quitCtrl;
-            quitCtrl.addElems(myGame.XBoxButtonsFont, 0.75f, Color.White, new string[] { "d" });
-            quitCtrl.addElems(myGame.StandardFont, 0.75f, TangramGame.TEXT_COLOR, new string[] { " " + Properties.Resources.msg_close });
+            mBackCtrl.addElems(myGame.XBoxStickArrowsLeftRightFont, 0.5f, Color.White, new string[] { "a" });
+            mBackCtrl.addElems(myGame.XBoxSticksFont, 0.5f, Color.White, new string[] { "a" });
+            mBackCtrl.addElems(myGame.StandardFont, 0.75f, TangramGame.TEXT_COLOR, new string[] { " " + Properties.Resources.msg_previousPage });
+            mNextCtrl = new LineElem();
+            mNextCtrl.addElems(myGame.StandardFont, 0.75f, TangramGame.TEXT_COLOR, new string[] { Properties.Resources.msg_nextPage + " " });
+            mNextCtrl.addElems(myGame.XBoxSticksFont, 0.5f, Color.White, new string[] { "a" });
+            mNextCtrl.addElems(myGame.XBoxStickArrowsLeftRightFont, 0.5f, Color.White, new string[] { "b" });
+            mQuitCtrl = new LineElem();
+            mQuitCtrl.addElems(myGame.XBoxButtonsFont, 0.75f, Color.White, new string[] { "d" });
+            mQuitCtrl.addElems(myGame.StandardFont, 0.75f, TangramGame.TEXT_COLOR, new string[] { " " + Properties.Resources.msg_close });
 
             // page 1
             mLastPage.setTextAttributes(myGame.StandardFont, TangramGame.DIALOG_TITLE_COLOR, Align.CENTER);

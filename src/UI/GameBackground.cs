@@ -115,14 +115,14 @@ namespace Tangram.UI
             addSprite(newSprite);
 
             AlphaAnimation anim = new AlphaAnimation();
-            anim.changeAlpha((AlphaAnimationTarget)newSprite, 1f, 1f, 0f, 1f);
+            anim.changeAlpha(newSprite, 1f, 1f, 0f, 1f);
             mAnimations.add(anim);
 
             // After the removal above, index 0 is the image currently on screen, and the new
             // sprite sits after it.
             Sprite alreadyDisplayedSprite = getSprite(0);
             anim = new AlphaAnimation();
-            anim.changeAlpha((AlphaAnimationTarget)alreadyDisplayedSprite, 1f, 1f, alreadyDisplayedSprite.Alpha, 0f);
+            anim.changeAlpha(alreadyDisplayedSprite, 1f, 1f, alreadyDisplayedSprite.Alpha, 0f);
             mAnimations.add(anim);
 
             playMusic(startMusic);

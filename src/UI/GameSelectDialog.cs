@@ -96,13 +96,11 @@ namespace Tangram.UI
 					break;
 
 				case 2:
-					HelpDialog helpDialog = new HelpDialog(mMyGame);
-					mMyGame.Dialogs.showDialog(helpDialog);
+					mMyGame.Dialogs.showDialog(new HelpDialog(mMyGame));
 					break;
 
 				case 3:
-					OptionsDialog optionsDialog = new OptionsDialog(mMyGame);
-					mMyGame.Dialogs.showDialog(optionsDialog);
+					mMyGame.Dialogs.showDialog(new OptionsDialog(mMyGame));
 					break;
 
 				// Index 4 means unlock while the trial entry exists and back-to-arcade after it

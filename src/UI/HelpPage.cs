@@ -24,18 +24,18 @@ namespace Tangram.UI
 
             // setup controls of dialog
             mBackCtrl = new LineElem();
-            ((LineElem)mBackCtrl).addElems(myGame.XBoxStickArrowsLeftRightFont, 0.5f, Color.White, "a");    // triangle
-            ((LineElem)mBackCtrl).addElems(myGame.XBoxSticksFont, 0.5f, Color.White, "a");     // shoulders
-            ((LineElem)mBackCtrl).addElems(myGame.StandardFont, 0.75f, TangramGame.TEXT_COLOR, " " + Properties.Resources.msg_previousPage);
+            mBackCtrl.addElems(myGame.XBoxStickArrowsLeftRightFont, 0.5f, Color.White, "a");    // triangle
+            mBackCtrl.addElems(myGame.XBoxSticksFont, 0.5f, Color.White, "a");     // shoulders
+            mBackCtrl.addElems(myGame.StandardFont, 0.75f, TangramGame.TEXT_COLOR, " " + Properties.Resources.msg_previousPage);
 
             mNextCtrl = new LineElem();
-            ((LineElem)mNextCtrl).addElems(myGame.StandardFont, 0.75f, TangramGame.TEXT_COLOR, Properties.Resources.msg_nextPage + " "); 
-            ((LineElem)mNextCtrl).addElems(myGame.XBoxSticksFont, 0.5f, Color.White, "a");     // shoulders
-            ((LineElem)mNextCtrl).addElems(myGame.XBoxStickArrowsLeftRightFont, 0.5f, Color.White, "b");    // triangle
+            mNextCtrl.addElems(myGame.StandardFont, 0.75f, TangramGame.TEXT_COLOR, Properties.Resources.msg_nextPage + " "); 
+            mNextCtrl.addElems(myGame.XBoxSticksFont, 0.5f, Color.White, "a");     // shoulders
+            mNextCtrl.addElems(myGame.XBoxStickArrowsLeftRightFont, 0.5f, Color.White, "b");    // triangle
 
             mQuitCtrl = new LineElem();
-            ((LineElem)mQuitCtrl).addElems(myGame.XBoxButtonsFont, 0.75f, Color.White, "d");     // X button
-            ((LineElem)mQuitCtrl).addElems(myGame.StandardFont, 0.75f, TangramGame.TEXT_COLOR, " " + Properties.Resources.msg_close);
+            mQuitCtrl.addElems(myGame.XBoxButtonsFont, 0.75f, Color.White, "d");     // X button
+            mQuitCtrl.addElems(myGame.StandardFont, 0.75f, TangramGame.TEXT_COLOR, " " + Properties.Resources.msg_close);
 
 
             // help text for "How to Play"

@@ -50,18 +50,15 @@ namespace Tangram.UI
 			switch (selectedIndex)
 			{
 				case 0:
-					StickSensitivityDialog stickSensitivityDialog = new StickSensitivityDialog(mMyGame);
-					mMyGame.Dialogs.showDialog(stickSensitivityDialog);
+					mMyGame.Dialogs.showDialog(new StickSensitivityDialog(mMyGame));
 					break;
 
 				case 1:
-					VolumeDialog.SoundFX soundFXDialog = new VolumeDialog.SoundFX(mMyGame);
-					mMyGame.Dialogs.showDialog(soundFXDialog);
+					mMyGame.Dialogs.showDialog(new VolumeDialog.SoundFX(mMyGame));
 					break;
 				
 				case 2:
-					VolumeDialog.Music musicDialog = new VolumeDialog.Music(mMyGame);
-					mMyGame.Dialogs.showDialog(musicDialog);
+					mMyGame.Dialogs.showDialog(new VolumeDialog.Music(mMyGame));
 					break;
 
 				case 3:

@@ -145,13 +145,11 @@ namespace Tangram.UI {
 		}
 
 		private void help() {
-			HelpDialog dialog = new HelpDialog(mMyGame);
-			mMyGame.Dialogs.showDialog(dialog);
+			mMyGame.Dialogs.showDialog(new HelpDialog(mMyGame));
 		}
 
 		private void options() {
-			OptionsDialog dialog = new OptionsDialog(mMyGame);
-			mMyGame.Dialogs.showDialog(dialog);
+			mMyGame.Dialogs.showDialog(new OptionsDialog(mMyGame));
 		}
 	}
 }
