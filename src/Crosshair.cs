@@ -204,7 +204,7 @@ namespace Tangram
 	    public void setRotationDuration(float duration)
         {
             float curRot = getRotation(RotateAnimation3D.Axis.Z);
-            mRotateAnimation.rotateBy(this, duration, 1f, curRot, (float)(2 * Math.PI));
+            mRotateAnimation.rotateBy(this, duration, 1f, curRot, MathHelper.TwoPi);
         }
 
         public override void setPos(float x, float y, float z)

@@ -35,9 +35,9 @@ namespace Tangram
         /// Diagonal of a UNIT square, UNIT times root two: about 14.14. D_UNIT2 is about 28.28 and
         /// D_UNIT3 about 42.43.
         /// </summary>
-        private static readonly float D_UNIT = (float)Math.Sqrt(10f * 10f * 2f);
-        private static readonly float D_UNIT2 = (float)Math.Sqrt(20f * 20f * 2f);
-        private static readonly float D_UNIT3 = (float)Math.Sqrt(30f * 30f * 2f);
+        private static readonly float D_UNIT = (float)Math.Sqrt(UNIT * UNIT * 2f);
+        private static readonly float D_UNIT2 = (float)Math.Sqrt(UNIT2 * UNIT2 * 2f);
+        private static readonly float D_UNIT3 = (float)Math.Sqrt(UNIT3 * UNIT3 * 2f);
         /// <summary>
         /// A triangle's centroid lies a third of the way in from its sides, so these offsets shift
         /// a sprite origin onto the centroid. With UNIT 10 this is about 3.33, and about 4.71 for a
@@ -152,28 +152,28 @@ namespace Tangram
             if (this == TANGRAM)
                 return new Tan[]{
                     new Tan(myGame, this, "LargeTriangle", -1.0f * 4.0f * UNIT / 3.0f   , 0.0f * UNIT , 0.0f                          , shapes[0]),
-                    new Tan(myGame, this, "LargeTriangle", 0.0f                         , 4.0f * UNIT / 3.0f , -1f * (float)Math.PI / 2f   , shapes[1]),
+                    new Tan(myGame, this, "LargeTriangle", 0.0f                         , 4.0f * UNIT / 3.0f , -1f * MathHelper.PiOver2   , shapes[1]),
                     new Tan(myGame, this, "MediumTriangle", 1.0f * 4.0f * UNIT / 3.0f   , -1.0f * 4.0f * UNIT / 3.0f , -1f * MathHelper.PiOver4,shapes[2]),
-                    new Tan(myGame, this, "SmallTriangle", -10.0f                         , -1.0f * 5.0f * UNIT / 3.0f , (float)Math.PI / 2 , shapes[3]), 
-                    new Tan(myGame, this, "SmallTriangle", 2.0f * 10.0f / 3.0f          , 0.0f , (float)Math.PI      , shapes[4]), 
+                    new Tan(myGame, this, "SmallTriangle", -UNIT                           , -1.0f * 5.0f * UNIT / 3.0f , MathHelper.PiOver2 , shapes[3]), 
+                    new Tan(myGame, this, "SmallTriangle", 2.0f * UNIT / 3.0f             , 0.0f , MathHelper.Pi       , shapes[4]), 
                     new Tan(myGame, this, "Square", 0.0f                                , -1f * UNIT                    , 0.0f                  , shapes[5]),
                     new Tan(myGame, this, "Rhomboid", 3.0f * 5.0f  , 5.0f               , 0.0f                       , shapes[6]) };
                     
             if (this == PYTHAGORAS)
                 return new Tan[]{
-                    new Tan(myGame, this, "LargeTriangle", -1.0f * 4.0f * UNIT / 3.0f   , 2.0f * 10/3  , MathHelper.Pi*5/4, shapes[0]),
+                    new Tan(myGame, this, "LargeTriangle", -1.0f * 4.0f * UNIT / 3.0f   , 2.0f * UNIT / 3, MathHelper.Pi*5/4, shapes[0]),
                     new Tan(myGame, this, "LargeTriangle", 1.0f * 4.0f * UNIT / 3.0f    , -1.0f * 4.0f * UNIT / 3.0f , -1f * MathHelper.PiOver4   , shapes[1]),
-                    new Tan(myGame, this, "SmallTriangle", -10.0f                       , 5.0f * UNIT / 3.0f , -1f * (float)Math.PI / 2           , shapes[2]),
-                    new Tan(myGame, this, "SmallTriangle", 10.0f                        , 5.0f * UNIT / 3.0f  , -1f * (float)Math.PI / 2            , shapes[3]), 
-                    new Tan(myGame, this, "LargeSquare", -10.0f                         , -1f * 10.0f                     ,MathHelper.Pi / 4,shapes[4]), 
+                    new Tan(myGame, this, "SmallTriangle", -UNIT                         , 5.0f * UNIT / 3.0f , -1f * MathHelper.PiOver2           , shapes[2]),
+                    new Tan(myGame, this, "SmallTriangle", UNIT                         , 5.0f * UNIT / 3.0f  , -1f * MathHelper.PiOver2            , shapes[3]), 
+                    new Tan(myGame, this, "LargeSquare", -UNIT                           , -1f * UNIT                      ,MathHelper.Pi / 4,shapes[4]), 
                     new Tan(myGame, this, "SmallSquare", 0.0f                           , 2f * 5.0f                , 0.0f                 , shapes[5]),
-                    new Tan(myGame, this, "Rhomboid", 10.0f                             , 0.0f                     , -1f * MathHelper.PiOver4, shapes[6]) };
+                    new Tan(myGame, this, "Rhomboid", UNIT                              , 0.0f                     , -1f * MathHelper.PiOver4, shapes[6]) };
 
             if (this == CROSSBREAKER)
                 return new Tan[]{
                     new Tan(myGame, this, "Triangle", -1.0f * 4.0f * UNIT / 3.0f      , 11.0f * UNIT / 6 , 3 * MathHelper.PiOver4, shapes[0]),
                     new Tan(myGame, this, "Triangle", 1.0f * 4.0f * UNIT / 3.0f       , 11.0f * UNIT / 6 ,MathHelper.PiOver4, shapes[1]),
-                    new Tan(myGame, this, "LargePoint", -10f                            ,1f * UNIT / 2, 3f*MathHelper.PiOver4         , shapes[2]),
+                    new Tan(myGame, this, "LargePoint", -UNIT                           ,1f * UNIT / 2, 3f*MathHelper.PiOver4         , shapes[2]),
                     new Tan(myGame, this, "MediumPoint", 15f                            , 0.0f,-1f*MathHelper.PiOver2-1f*MathHelper.PiOver4                  , shapes[3]),
                     new Tan(myGame, this, "SmallPointRightHanded", -15.0f               , -1.5f * UNIT ,  0.0f, shapes[4]), 
                     new Tan(myGame, this, "SmallPointLeftHanded", 15.0f                 , -1.5f * UNIT , 0.0f                 , shapes[5]),
@@ -205,9 +205,9 @@ namespace Tangram
                 ((MoveAnimation3D)container.add(new MoveAnimation3D())).move(tans[6], 0.5f, 0.75f, new Vector3(30f, 35f, 0f));
 
                 ((RotateAnimation3D)container.add(new RotateAnimation3D(RotateAnimation3D.Axis.Z))).
-                    rotateBy(tans[5], 0.5f, 0.75f, 0, (float)Math.PI / 4f);
+                    rotateBy(tans[5], 0.5f, 0.75f, 0, MathHelper.PiOver4);
                 ((RotateAnimation3D)container.add(new RotateAnimation3D(RotateAnimation3D.Axis.Z))).
-                    rotateBy(tans[6], 0.5f, 0.75f, 0, (float)Math.PI / 2f);
+                    rotateBy(tans[6], 0.5f, 0.75f, 0, MathHelper.PiOver2);
             }
             else if (this == PYTHAGORAS)
             {
@@ -220,11 +220,11 @@ namespace Tangram
                 ((MoveAnimation3D)container.add(new MoveAnimation3D())).move(tans[6], 0.5f, 0.75f, new Vector3(0f, -33f, 0f));
 
                 ((RotateAnimation3D)container.add(new RotateAnimation3D(RotateAnimation3D.Axis.Z))).
-                    rotateBy(tans[0], 0.5f, 0.75f, tans[0].getRotation(RotateAnimation3D.Axis.Z), (float)-Math.PI / 4f);
+                    rotateBy(tans[0], 0.5f, 0.75f, tans[0].getRotation(RotateAnimation3D.Axis.Z), -MathHelper.PiOver4);
                 ((RotateAnimation3D)container.add(new RotateAnimation3D(RotateAnimation3D.Axis.Z))).
-                    rotateBy(tans[5], 0.5f, 0.75f, 0, (float)Math.PI / 4f);
+                    rotateBy(tans[5], 0.5f, 0.75f, 0, MathHelper.PiOver4);
                 ((RotateAnimation3D)container.add(new RotateAnimation3D(RotateAnimation3D.Axis.Z))).
-                    rotateBy(tans[6], 0.5f, 0.75f, tans[6].getRotation(RotateAnimation3D.Axis.Z), (float)-Math.PI / 4f);
+                    rotateBy(tans[6], 0.5f, 0.75f, tans[6].getRotation(RotateAnimation3D.Axis.Z), -MathHelper.PiOver4);
             }
             else if (this == CROSSBREAKER)
             {
@@ -237,17 +237,17 @@ namespace Tangram
                 ((MoveAnimation3D)container.add(new MoveAnimation3D())).move(tans[6], 0.5f, 0.75f, new Vector3(0f, -28f, 0f));
 
                 ((RotateAnimation3D)container.add(new RotateAnimation3D(RotateAnimation3D.Axis.Z))).
-                    rotateBy(tans[0], 0.5f, 0.75f, tans[0].getRotation(RotateAnimation3D.Axis.Z), (float)-Math.PI / 4f);
+                    rotateBy(tans[0], 0.5f, 0.75f, tans[0].getRotation(RotateAnimation3D.Axis.Z), -MathHelper.PiOver4);
                 ((RotateAnimation3D)container.add(new RotateAnimation3D(RotateAnimation3D.Axis.Z))).
-                    rotateBy(tans[1], 0.5f, 0.75f, tans[1].getRotation(RotateAnimation3D.Axis.Z), (float)Math.PI / 4f);
+                    rotateBy(tans[1], 0.5f, 0.75f, tans[1].getRotation(RotateAnimation3D.Axis.Z), MathHelper.PiOver4);
                 ((RotateAnimation3D)container.add(new RotateAnimation3D(RotateAnimation3D.Axis.Z))).
-                    rotateBy(tans[2], 0.5f, 0.75f, tans[2].getRotation(RotateAnimation3D.Axis.Z), (float)Math.PI / 4f);
+                    rotateBy(tans[2], 0.5f, 0.75f, tans[2].getRotation(RotateAnimation3D.Axis.Z), MathHelper.PiOver4);
                 ((RotateAnimation3D)container.add(new RotateAnimation3D(RotateAnimation3D.Axis.Z))).
-                    rotateBy(tans[3], 0.5f, 0.75f, tans[3].getRotation(RotateAnimation3D.Axis.Z), (float)-Math.PI / 4f);
+                    rotateBy(tans[3], 0.5f, 0.75f, tans[3].getRotation(RotateAnimation3D.Axis.Z), -MathHelper.PiOver4);
                 ((RotateAnimation3D)container.add(new RotateAnimation3D(RotateAnimation3D.Axis.Z))).
-                    rotateBy(tans[4], 0.5f, 0.75f, tans[4].getRotation(RotateAnimation3D.Axis.Z), (float)-Math.PI / 2f);
+                    rotateBy(tans[4], 0.5f, 0.75f, tans[4].getRotation(RotateAnimation3D.Axis.Z), -MathHelper.PiOver2);
                 ((RotateAnimation3D)container.add(new RotateAnimation3D(RotateAnimation3D.Axis.Z))).
-                    rotateBy(tans[5], 0.5f, 0.75f, tans[5].getRotation(RotateAnimation3D.Axis.Z), (float)Math.PI / 2f);
+                    rotateBy(tans[5], 0.5f, 0.75f, tans[5].getRotation(RotateAnimation3D.Axis.Z), MathHelper.PiOver2);
             }
 
             return container;

@@ -30,7 +30,7 @@ namespace Tangram
         private const float PATTERN_TOTAL_DURATION =
             PATTERN_FADE_DURATION + PATTERN_SHOW_DURATION + PATTERN_FADE_DURATION;
         private const float PATTERN_MOVE_DISTANCE = 640.0f;
-        private const float PATTERN_ROTATION = (float)Math.PI;
+        private const float PATTERN_ROTATION = MathHelper.Pi;
         /// <summary>
         /// One cell of the samplePatterns sheet. The sheet holds 8 x 5 = 40 cells of 148 x 188
         /// pixels each.
@@ -83,9 +83,8 @@ namespace Tangram
             mAnimations.add(mBackgroundFadeIn);
 
             mMessage = new TextElem(Properties.Resources.gameInit_msg_loadingGameData, mMyGame.StandardFont, TangramGame.TEXT_COLOR);
-            // The x value reuses PATTERN_MOVE_DISTANCE (640). The y value centres the text
-            // vertically around 360.
-            mMessage.setPosInfo(new Vector2(PATTERN_MOVE_DISTANCE, 360.0f - mMessage.Bounds.Y / 2.0f), 0, Align.CENTER);
+            // The text is centred on the screen centre, horizontally and vertically.
+            mMessage.setPosInfo(new Vector2(GameBase.SCREEN_CENTER.X, GameBase.SCREEN_CENTER.Y - mMessage.Bounds.Y / 2.0f), 0, Align.CENTER);
             mMessage.Alpha = 0.0f;
             mTextFadeIn = new AlphaFadeIn(mMessage, 0.5f);
             mAnimations.add(mTextFadeIn);

@@ -328,8 +328,8 @@ namespace Tangram.UI {
                 }
 
                 for (int i = current + 1; i < mPatterns.Length; i++) {
-                    // Same cut on the right. The 1280 value is used here as the screen width.
-                    if (mPatterns[i].Pos.X - mPatterns[i].Bounds.X / 2f >= 1280f) {
+                    // Same cut on the right, at the screen width.
+                    if (mPatterns[i].Pos.X - mPatterns[i].Bounds.X / 2f >= mMyGame.VirtualWidth) {
                         break;
                     }
                     mPatterns[i].draw(spriteBatch, false);
