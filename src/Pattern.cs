@@ -218,7 +218,7 @@ namespace Tangram
 			}
 
 			float solvedTargetCount = 0;
-			float overheadCount = 0;
+			float missedTargetCount = 0;
 
 			for (int x = 0; x < mTargetWidth; x++)
 			{
@@ -226,24 +226,24 @@ namespace Tangram
 				{
 					if (mTargetGrid[x, y])
 					{
-						bool isSolved = false;
+						bool covered = false;
 						for (int i = 0; i < tans.Length; i++)
 						{
 							if (tans[i].Shape.isPointInside(x + 0.5f + square.TopLeft.X, y + 0.5f + square.BottomRight.Y))
 							{
-								isSolved = true;
+								covered = true;
 								break;
 							}
 						}
-						if (isSolved)
+						if (covered)
 						{
 							solvedTargetCount += 1;
 						}
 						else
 						{
-							overheadCount += 1;
+							missedTargetCount += 1;
 
-							if (overheadCount > mBreakoffCount)
+							if (missedTargetCount > mBreakoffCount)
 							{
 								return 0;
 							}
